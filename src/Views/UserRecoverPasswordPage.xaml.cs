@@ -1,0 +1,18 @@
+using System;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DrameNex.Views {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class UserRecoverPasswordPage : ContentPage {
+
+		public UserRecoverPasswordPage() {
+			try {
+				// Builds the layout declared in UserRecoverPasswordPage.xaml, compiled at build
+				// time.
+				InitializeComponent();
+			} catch (Exception) { }
+		}
+	}
+}
