@@ -6,6 +6,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Xamarin.Forms.GoogleMaps;
+using DrameNex.Utilities;
 
 namespace DrameNex.Service
 {
@@ -31,7 +32,7 @@ namespace DrameNex.Service
 
                 // Only spaces are replaced with '+', and the rest of the address is not
                 // URL-encoded.
-                var requestUri = $"https://maps.googleapis.com/maps/api/geocode/json?address={address.Replace(' ', '+')}&key={GoogleApiKey}";
+                var requestUri = $"{AppSettings.GoogleGeocodingAPI}?address={address.Replace(' ', '+')}&key={GoogleApiKey}";
 
                 try
                 {

@@ -34,5 +34,8 @@ namespace DrameNex.Service
         [Post("/user/login")]
         Task<UserLoginReturnDTO> LoginUser(UserRegistrationDTO item);
 
+        [Post("/user/recoverpassword")]
+        Task RecoverPassword(UserRegistrationDTO item);
+
     }
 }

@@ -74,5 +74,12 @@ namespace DrameNex.Service {
             return ((System.Threading.Tasks.Task<DrameNex.Models.DTOs.UserLoginReturnDTO>)(this.requestBuilder.BuildRestResultFuncForMethod("LoginUser", new System.Type[] {
                             typeof(DrameNex.Models.DTOs.UserRegistrationDTO)})(this.Client, arguments)));
         }
+        
+        System.Threading.Tasks.Task DrameNex.Service.IDrameNexApi.RecoverPassword(DrameNex.Models.DTOs.UserRegistrationDTO item) {
+            object[] arguments = new object[] {
+                    item};
+            return ((System.Threading.Tasks.Task)(this.requestBuilder.BuildRestResultFuncForMethod("RecoverPassword", new System.Type[] {
+                            typeof(DrameNex.Models.DTOs.UserRegistrationDTO)})(this.Client, arguments)));
+        }
     }
 }

@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Location = Xamarin.Essentials.Location;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 

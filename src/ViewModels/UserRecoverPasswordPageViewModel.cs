@@ -1,6 +1,11 @@
+using System.Net;
+using DrameNex.Models.DTOs;
+using DrameNex.Service;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
+using Prism.Services;
+using Refit;
 
 namespace DrameNex.ViewModels
 {
@@ -35,15 +40,30 @@ namespace DrameNex.ViewModels
         #endregion
 
         INavigationService _navigationService;
+        IPageDialogService _dialogService;
 
-		public UserRecoverPasswordPageViewModel(INavigationService navigationService)
+		public UserRecoverPasswordPageViewModel(INavigationService navigationService, IPageDialogService dialogService)
 		{
             _navigationService = navigationService;
+            _dialogService = dialogService;
         }
 
-        private void SendPasswordRecoveryEmailExecute()
+        private async void SendPasswordRecoveryEmailExecute()
         {
-            
+            try
+            {
+                await APIService._connection.RecoverPassword(new UserRegistrationDTO() { UserEmail = this.UserEmail });
+                await _dialogService.DisplayAlertAsync("E-mail enviado", "Enviamos um link de recuperação de senha para o seu e-mail.", "Ok");
+                await _navigationService.GoBackAsync();
+            }
+            catch (ApiException ex)
+            {
+                // As in the login, an unknown e-mail (404) is the only answer that shows a message.
+                if (ex.StatusCode == HttpStatusCode.NotFound)
+                {
+                    await _dialogService.DisplayAlertAsync("Erro", "Usuário não encontrado.", "Ok");
+                }
+            }
         }
     }
 }

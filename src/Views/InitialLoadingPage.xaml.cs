@@ -17,12 +17,12 @@ namespace DrameNex.Views
 
                 if (Battery.EnergySaverStatus == EnergySaverStatus.Off || Device.RuntimePlatform != Device.Android)
                 {
-                    AnimationUtil.RotateElement(FindByName<VisualElement>("arrowCircle1"));
-                    AnimationUtil.RotateElement(FindByName<VisualElement>("arrowCircle2"));
+                    AnimationUtil.RotateElement(this.FindByName<VisualElement>("arrowCircle1"));
+                    AnimationUtil.RotateElement(this.FindByName<VisualElement>("arrowCircle2"));
 
-                    AnimationUtil.HoverElement(FindByName<VisualElement>("dot1"), 50, 1500);
-                    AnimationUtil.HoverElement(FindByName<VisualElement>("dot2"), 30, 1800);
-                    AnimationUtil.HoverElement(FindByName<VisualElement>("dot3"), 60, 2200);
+                    AnimationUtil.HoverElement(this.FindByName<VisualElement>("dot1"), 50, 1500);
+                    AnimationUtil.HoverElement(this.FindByName<VisualElement>("dot2"), 30, 1800);
+                    AnimationUtil.HoverElement(this.FindByName<VisualElement>("dot3"), 60, 2200);
                 }
             }
             catch (Exception)

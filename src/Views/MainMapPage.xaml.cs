@@ -124,7 +124,7 @@ namespace DrameNex.Views
 
             if (siteCompany.Equals("Belterel")) e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_belterel_accent.png");
             else if (siteCompany.Equals("Welsano") || siteTitle.Equals("Welsano")) e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_welsano_accent.png");
-            else if (siteTitle.Equals("Escola Educar-se")) e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_norritor_accent.png");
+            else if (siteTitle.Equals("Partner School")) e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_norritor_accent.png");
             else e.Pin.Icon = BitmapDescriptorFactory.DefaultMarker((Color)Application.Current.Resources["color_accent"]);
 
             SelectedPin = e.Pin;
@@ -150,7 +150,7 @@ namespace DrameNex.Views
                     var siteTitle = APIService.GetSiteById((int)SelectedPin.Tag).SiteTitle;
                     if (siteCompany.Equals("Belterel")) SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_belterel_primary.png");
                     else if (siteCompany.Equals("Welsano") || siteTitle.Equals("Welsano")) SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_welsano_primary.png");
-                    else if (siteTitle.Equals("Escola Educar-se")) SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_norritor_primary.png");
+                    else if (siteTitle.Equals("Partner School")) SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_norritor_primary.png");
                     else SelectedPin.Icon = BitmapDescriptorFactory.DefaultMarker((Color)Application.Current.Resources["color_primary"]);
                 }
                 catch (Exception)

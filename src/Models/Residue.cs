@@ -1,0 +1,8 @@
+namespace DrameNex.Models
+{
+    public class Residue
+    {
+        public int ResidueId { get; set; }
+        public string ResidueName { get; set; }
+    }
+}
