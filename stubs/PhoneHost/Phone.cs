@@ -1,251 +1,224 @@
-// Stand-in phone host (the platform's part): starts App as a platform's LoadApplication does, shows the pages it
-// puts on screen (platform-enabled, laid out at 360x640, Appearing/Disappearing, alerts waiting for a tap), waits
-// until the app has settled, and delivers a user's taps. Public for the tests, which drive the app the same way.
+// Stand-in phone host (the platform's part): starts App as a platform's LoadApplication does, keeps the pages on
+// screen platform-enabled, laid out at 360x640 and told when they appear / disappear, holds alerts until a button is
+// tapped, and waits until the app has settled. Public for the tests, which drive the app as the host's user does.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.GoogleMaps;
-using GMap = Xamarin.Forms.GoogleMaps.Map;
+using Xamarin.Essentials;
 using Device = Xamarin.Forms.Device;
-using Position = Xamarin.Forms.GoogleMaps.Position;
-using Essentials = Xamarin.Essentials;
 
-namespace PhoneHost
+namespace PhoneHost;
+
+public sealed class PhoneOptions
 {
-    public sealed class PhoneOptions
+    public double Latitude = -29.7160, Longitude = -52.4290;
+    public bool NoGps, DenyLocation, Offline;
+    public string Account;                      // "NAME;EMAIL": who the sign-in stand-in signs in as
+}
+
+public sealed partial class Phone
+{
+    static readonly Rectangle Screen360 = new Rectangle(0, 0, 360, 640);
+    static readonly object gate = new object();
+    static Phone phone;
+    static int httpInFlight;
+    readonly UiLoop loop = new UiLoop();
+    readonly List<AlertArguments> alerts = new List<AlertArguments>();
+    List<Page> shown = new List<Page>();
+    VisualElement focused;
+
+    public readonly List<Exception> Errors = new List<Exception>();
+    public static event Action<Exception> Error;    // an exception the app let escape on the UI thread
+    public static int HttpInFlight => Volatile.Read(ref httpInFlight);
+
+    Phone()
     {
-        public double Latitude = -29.7160, Longitude = -52.4290;
-        public bool NoGps, DenyLocation, Offline;
-        public string Account;                      // "NAME;EMAIL": who the sign-in stand-in signs in as
+        loop.Error += e => { lock (Errors) Errors.Add(e); Error?.Invoke(e); };
+        loop.Idle = Refresh;
+        Device.PlatformServices = new HostPlatform(loop);
+        Device.Info = new HostDeviceInfo();
+        Device.SetIdiom(TargetIdiom.Phone);
+        DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
+        DiagnosticListener.AllListeners.Subscribe(new HttpWatch(loop));
+        Ui(() => MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, args) => alerts.Add(args)));
     }
 
-    public sealed partial class Phone
+    // Sets the platform up (once), resets the device from the options, creates App on the UI thread, settles.
+    public static Phone Start(PhoneOptions options = null)
     {
-        public const int Width = 360, Height = 640;
-        static readonly Rectangle ScreenRect = new Rectangle(0, 0, Width, Height);
-        static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
-            .GetField("IsFocusedPropertyKey", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        static readonly object gate = new object();
-        static Phone phone;
-        static int httpInFlight;
+        lock (gate) phone ??= new Phone();
+        phone.Ui(() => phone.Launch(options ?? new PhoneOptions()));
+        phone.Settle();
+        return phone;
+    }
 
-        readonly UiLoop loop = new UiLoop();
-        readonly List<AlertArguments> alerts = new List<AlertArguments>();
-        readonly HashSet<VisualElement> hooked = new HashSet<VisualElement>();
-        List<Page> shown = new List<Page>();
-        VisualElement focused;
+    void Launch(PhoneOptions o)
+    {
+        alerts.Clear();
+        shown = new List<Page>();
+        focused = null;
+        StandInDevice.LocationPermission = PermissionStatus.Unknown;
+        StandInDevice.LocationPermissionAnswer = o.DenyLocation ? PermissionStatus.Denied : PermissionStatus.Granted;
+        StandInDevice.Position = o.NoGps ? null : new Location(o.Latitude, o.Longitude);
+        StandInDevice.Network = o.Offline ? NetworkAccess.None : NetworkAccess.Internet;
+        Plugin.Settings.CrossSettings.Current.Clear();
+        Plugin.Media.CrossMedia.GalleryPhotoPath = null;
+        var account = (o.Account ?? "").Split(';');
+        Xamarin.Auth.SignInStandIn.Name = o.Account == null ? null : account[0].Trim();
+        Xamarin.Auth.SignInStandIn.Email = account.Length > 1 ? account[1].Trim() : null;
+        var app = new DrameNex.App();
+        Device.BeginInvokeOnMainThread(app.SendStart);
+    }
 
-        public readonly List<Exception> Errors = new List<Exception>();
-        public event Action<Exception> Error;
-        public static Phone Current => phone;
-        public static int HttpInFlight => Volatile.Read(ref httpInFlight);
+    public T Ui<T>(Func<T> f)
+    {
+        T result = default;
+        Ui(() => { result = f(); });
+        return result;
+    }
 
-        Phone()
+    public void Ui(Action a) => loop.Send(_ => a(), null);
+
+    // Settled: no HTTP request in flight, no transition running, and no UI work (animation frames aside) for
+    // 300 ms, or only polling for a second. False when the timeout came first.
+    public bool Settle(int timeoutMs = 15000)
+    {
+        var clock = Stopwatch.StartNew();
+        while (clock.ElapsedMilliseconds < timeoutMs)
         {
-            loop.Error += e => { lock (Errors) Errors.Add(e); Error?.Invoke(e); };
-            loop.Idle = Refresh;
-            Device.PlatformServices = new HostPlatform(loop);
-            Device.Info = new HostDeviceInfo();
-            Device.SetIdiom(TargetIdiom.Phone);
-            DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
-            DiagnosticListener.AllListeners.Subscribe(new HttpWatch(loop));
-            Ui(() => MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, args) => alerts.Add(args)));
+            if (HttpInFlight == 0 && loop.IsQuiet(300)) return true;
+            Thread.Sleep(15);
         }
+        return false;
+    }
 
-        // Sets the platform up (once), resets the device from the options, creates App on the UI thread and settles.
-        public static Phone Start(PhoneOptions options = null)
+    public bool WaitUntil(Func<bool> condition, int timeoutMs)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!Ui(condition))
         {
-            options ??= new PhoneOptions();
-            lock (gate) phone ??= new Phone();
-            phone.Ui(() => phone.Launch(options));
-            phone.Settle();
-            return phone;
+            if (clock.ElapsedMilliseconds > timeoutMs) return false;
+            Thread.Sleep(25);
         }
+        return true;
+    }
 
-        void Launch(PhoneOptions o)
+    // The page the user sees: top modal (else MainPage), through a MasterDetailPage (Master while presented, else
+    // Detail) and a NavigationPage (its CurrentPage).
+    public Page TopPage => Ui(() => TopChain().LastOrDefault());
+    public IReadOnlyList<AlertArguments> Alerts => Ui(() => alerts.ToList());
+
+    static Page Root()
+    {
+        var main = Application.Current?.MainPage;
+        return main?.Navigation.ModalStack.LastOrDefault() ?? main;
+    }
+
+    static List<Page> TopChain()
+    {
+        var chain = new List<Page>();
+        for (var p = Root(); p != null; p = p is MasterDetailPage md ? (md.IsPresented ? md.Master : md.Detail) : (p as IPageContainer<Page>)?.CurrentPage)
+            chain.Add(p);
+        return chain;
+    }
+
+    // The pages on screen under the root: as on Android, a MasterDetailPage keeps its Master (the drawer) and
+    // its Detail both rendered, so opening the drawer makes no page appear or disappear.
+    static void Rendered(Page p, List<Page> list)
+    {
+        if (p == null) return;
+        list.Add(p);
+        if (p is MasterDetailPage md) { Rendered(md.Master, list); Rendered(md.Detail, list); }
+        else Rendered((p as IPageContainer<Page>)?.CurrentPage, list);
+    }
+
+    // Runs on the UI thread whenever its queue runs dry; true when it changed something.
+    bool Refresh()
+    {
+        var main = Application.Current?.MainPage;
+        if (main == null) return false;
+        bool changed = false;
+        foreach (var root in new[] { main }.Concat(main.Navigation.ModalStack))
         {
-            alerts.Clear();
-            shown = new List<Page>();
-            focused = null;
-            Essentials.StandInDevice.LocationPermission = Essentials.PermissionStatus.Unknown;
-            Essentials.StandInDevice.LocationPermissionAnswer = o.DenyLocation ? Essentials.PermissionStatus.Denied : Essentials.PermissionStatus.Granted;
-            Essentials.StandInDevice.Position = o.NoGps ? null : new Essentials.Location(o.Latitude, o.Longitude);
-            Essentials.StandInDevice.Network = o.Offline ? Essentials.NetworkAccess.None : Essentials.NetworkAccess.Internet;
-            Plugin.Settings.CrossSettings.Current.Clear();
-            Plugin.Media.CrossMedia.GalleryPhotoPath = null;
-            var account = (o.Account ?? "").Split(';');
-            Xamarin.Auth.SignInStandIn.Name = o.Account == null ? null : account[0].Trim();
-            Xamarin.Auth.SignInStandIn.Email = account.Length > 1 ? account[1].Trim() : null;
-            var app = new DrameNex.App();
-            Device.BeginInvokeOnMainThread(app.SendStart);
+            changed |= Enable(root);
+            Lay(root, false);
         }
+        var now = new List<Page>();
+        Rendered(Root(), now);
+        foreach (var p in now) Lay(p, changed);
+        if (now.SequenceEqual(shown)) return changed;
+        var before = shown;
+        shown = now;
+        foreach (var p in Enumerable.Reverse(before).Where(p => !now.Contains(p))) p.SendDisappearing();
+        foreach (var p in now.Where(p => !before.Contains(p))) p.SendAppearing();
+        return true;
+    }
 
-        public T Ui<T>(Func<T> f)
+    static void Lay(Page p, bool force)
+    {
+        if (p is MasterDetailPage { Detail: null } or MasterDetailPage { Master: null }) return;
+        if (p.Bounds != Screen360) p.Layout(Screen360);
+        else if (force) p.ForceLayout();
+    }
+
+    bool Enable(Element e)
+    {
+        bool changed = false;
+        if (e is VisualElement ve)
         {
-            T result = default;
-            loop.Send(_ => result = f(), null);
-            return result;
+            changed = !ve.IsPlatformEnabled;
+            ve.IsPlatformEnabled = true;
+            ve.FocusChangeRequested -= OnFocusRequest;
+            ve.FocusChangeRequested += OnFocusRequest;
         }
+        if (e is IMasterDetailPageController md && md.MasterBounds != Screen360)
+            (md.MasterBounds, md.DetailBounds, changed) = (Screen360, Screen360, true);
+        if (e is Page page && NavigationPage.GetTitleView(page) is View title) changed |= Enable(title);
+        if (e is ListView list)
+            foreach (var cell in Cells(list).OfType<ViewCell>().Where(c => c.View != null)) changed |= Enable(cell.View);
+        foreach (var child in ((IElementController)e).LogicalChildren.ToList()) changed |= Enable(child);
+        return changed;
+    }
 
-        public void Ui(Action a) => loop.Send(_ => a(), null);
+    static List<Cell> Cells(ListView list)
+    {
+        var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+        return Enumerable.Range(0, items.Count).Select(i => items[i]).ToList();
+    }
 
-        // Settled: no UI work (animation frames aside) for 300 ms, no transition running, no HTTP request in flight.
-        public bool Settle(int timeoutMs = 15000)
+    // What a platform does when a view asks for focus (an opened picker shows its list).
+    void OnFocusRequest(object sender, VisualElement.FocusRequestArgs args)
+    {
+        SetFocus((VisualElement)sender, args.Focus);
+        args.Result = true;
+    }
+
+    void SetFocus(VisualElement ve, bool focus)
+    {
+        if (focus && focused != null && focused != ve) SetFocus(focused, false);
+        focused = focus ? ve : focused == ve ? null : focused;
+        ((IElementController)ve).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focus);
+    }
+
+    // Counts HTTP requests in flight from the events HttpClient's diagnostics handler writes.
+    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        readonly UiLoop loop;
+        public HttpWatch(UiLoop loop) { this.loop = loop; }
+        public void OnNext(DiagnosticListener listener)
         {
-            var clock = Stopwatch.StartNew();
-            while (clock.ElapsedMilliseconds < timeoutMs)
-            {
-                if (loop.QuietMs >= 300 && HttpInFlight == 0) return true;
-                Thread.Sleep(15);
-            }
-            return false;
+            if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, (name, a, b) => true);
         }
-
-        public bool WaitUntil(Func<bool> condition, int timeoutMs)
+        public void OnNext(KeyValuePair<string, object> e)
         {
-            var clock = Stopwatch.StartNew();
-            do
-            {
-                if (Ui(condition)) return true;
-                Thread.Sleep(25);
-            } while (clock.ElapsedMilliseconds < timeoutMs);
-            return Ui(condition);
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref httpInFlight);
+            if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Decrement(ref httpInFlight); loop.Touch(true); }
         }
-
-        // The page the user sees: top modal (else MainPage), through a MasterDetailPage (Master while presented,
-        // else Detail) and a NavigationPage (its CurrentPage).
-        public Page TopPage => Ui(() => TopChain().LastOrDefault());
-        public IReadOnlyList<AlertArguments> Alerts => Ui(() => alerts.ToList());
-
-        static Page Root()
-        {
-            var main = Application.Current?.MainPage;
-            return main?.Navigation.ModalStack.LastOrDefault() ?? main;
-        }
-
-        static List<Page> TopChain()
-        {
-            var chain = new List<Page>();
-            for (var p = Root(); p != null;)
-            {
-                chain.Add(p);
-                p = p switch
-                {
-                    MasterDetailPage md => md.IsPresented ? md.Master : md.Detail,
-                    NavigationPage nav => nav.CurrentPage,
-                    TabbedPage tabs => tabs.CurrentPage,
-                    _ => null,
-                };
-            }
-            return chain;
-        }
-
-        // The pages a platform has on screen under the root: a MasterDetailPage keeps both its Master (the drawer)
-        // and its Detail rendered, as Android does, so opening the drawer makes no page appear or disappear.
-        static void Rendered(Page p, List<Page> list)
-        {
-            if (p == null) return;
-            list.Add(p);
-            if (p is MasterDetailPage md) { Rendered(md.Master, list); Rendered(md.Detail, list); }
-            else if (p is NavigationPage nav) Rendered(nav.CurrentPage, list);
-            else if (p is TabbedPage tabs) Rendered(tabs.CurrentPage, list);
-        }
-
-        // Runs on the UI thread whenever the queue runs dry: keeps what is shown platform-enabled, laid out and told
-        // of its appearing / disappearing. True when it changed something.
-        bool Refresh()
-        {
-            var main = Application.Current?.MainPage;
-            if (main == null) return false;
-            bool changed = false;
-            foreach (var root in new[] { main }.Concat(main.Navigation.ModalStack))
-            {
-                bool enabled = Enable(root);
-                try
-                {
-                    if (root.Bounds != ScreenRect) root.Layout(ScreenRect);
-                    else if (enabled) root.ForceLayout();
-                }
-                catch (Exception e) when (root is MasterDetailPage) { _ = e; } // no Detail yet
-                changed |= enabled;
-            }
-            var now = new List<Page>();
-            Rendered(Root(), now);
-            if (!now.SequenceEqual(shown))
-            {
-                var before = shown;
-                shown = now;
-                foreach (var p in Enumerable.Reverse(before).Where(p => !now.Contains(p))) p.SendDisappearing();
-                foreach (var p in now.Where(p => !before.Contains(p)))
-                {
-                    if (p.Bounds != ScreenRect) p.Layout(ScreenRect);
-                    p.SendAppearing();
-                }
-                changed = true;
-            }
-            return changed;
-        }
-
-        bool Enable(Element e)
-        {
-            bool changed = false;
-            if (e is VisualElement ve)
-            {
-                if (!ve.IsPlatformEnabled) { ve.IsPlatformEnabled = true; changed = true; }
-                if (hooked.Add(ve)) ve.FocusChangeRequested += (s, a) => { SetFocus((VisualElement)s, a.Focus); a.Result = true; };
-            }
-            if (e is MasterDetailPage md)
-            {
-                var controller = (IMasterDetailPageController)md;
-                if (controller.MasterBounds != ScreenRect) { controller.MasterBounds = ScreenRect; controller.DetailBounds = ScreenRect; changed = true; }
-            }
-            if (e is Page page && NavigationPage.GetTitleView(page) is View title) changed |= Enable(title);
-            if (e is ListView list)
-                foreach (var cell in Cells(list))
-                    if (cell is ViewCell vc && vc.View != null) changed |= Enable(vc.View);
-            foreach (var child in ((IElementController)e).LogicalChildren.ToList()) changed |= Enable(child);
-            return changed;
-        }
-
-        static List<Cell> Cells(ListView list)
-        {
-            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            var cells = new List<Cell>();
-            for (int i = 0; i < items.Count; i++) cells.Add(items[i]);
-            return cells;
-        }
-
-        // What a platform does when a view asks for focus (an opened picker shows its list).
-        void SetFocus(VisualElement ve, bool focus)
-        {
-            if (focus && focused != null && focused != ve) SetFocus(focused, false);
-            focused = focus ? ve : focused == ve ? null : focused;
-            ((IElementController)ve).SetValueFromRenderer(IsFocusedKey, focus);
-        }
-
-        // Counts the HTTP requests in flight, from the events HttpClient's diagnostics handler writes.
-        sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
-        {
-            readonly UiLoop loop;
-            public HttpWatch(UiLoop loop) { this.loop = loop; }
-            public void OnNext(DiagnosticListener listener)
-            {
-                if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, (name, a, b) => true);
-            }
-            public void OnNext(KeyValuePair<string, object> e)
-            {
-                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref httpInFlight);
-                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Decrement(ref httpInFlight); loop.Touch(); }
-            }
-            public void OnCompleted() { }
-            public void OnError(Exception error) { }
-        }
+        public void OnCompleted() { }
+        public void OnError(Exception error) { }
     }
 }

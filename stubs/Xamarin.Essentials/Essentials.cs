@@ -71,7 +71,10 @@ namespace Xamarin.Essentials
 
     public static class Geolocation
     {
-        public static Task<Location> GetLocationAsync() => Task.FromResult(StandInDevice.Position);
+        // As on a phone, reading the position without the location permission fails.
+        public static Task<Location> GetLocationAsync() => StandInDevice.LocationPermission == PermissionStatus.Granted
+            ? Task.FromResult(StandInDevice.Position)
+            : Task.FromException<Location>(new UnauthorizedAccessException("Location permission not granted"));
     }
 
     public static class Permissions
