@@ -1,0 +1,436 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DrameNex.Helpers;
+using DrameNex.Service;
+using DrameNex.Utilities;
+using DrameNex.ViewModels;
+using DrameNex.Views;
+using PhoneHost;
+using Prism;
+using SkiaSharp;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.GoogleMaps;
+using Xamarin.Forms.GoogleMaps.Clustering;
+using Xunit;
+
+namespace DrameNex.Tests
+{
+    /// <summary>
+    /// One test a job of the plan, run as a user of the phone host runs it, then the rules the jobs rest on.
+    /// </summary>
+    [Collection("App")]
+    [TestCaseOrderer("DrameNex.Tests.ByNameOrderer", "DrameNex.Tests")]
+    public class JobTests
+    {
+        const double Lat = -29.7160, Lon = -52.4290;
+        readonly AppFixture app;
+        Phone phone;
+
+        public JobTests(AppFixture app) { this.app = app; }
+
+        Phone Start(PhoneOptions options = null) => phone = Phone.Start(options);
+
+        MainMapPage MapPage => phone.Ui(() => (MainMapPage)((NavigationPage)((MasterDetailPage)Application.Current.MainPage.Navigation.ModalStack[0]).Detail).RootPage);
+        ClusteredMap Map => phone.Ui(() => MapPage.FindByName<ClusteredMap>("mapView"));
+        MainMapPageViewModel MapViewModel => phone.Ui(() => (MainMapPageViewModel)MapPage.BindingContext);
+        SiteInfoViewModel SiteInfo => phone.Ui(() => (SiteInfoViewModel)MapPage.FindByName<View>("siteInfoPanel").BindingContext);
+        bool SiteInfoShown => phone.Ui(() => MapPage.FindByName<View>("siteInfoPanel").IsVisible);
+        int[] PinSites => phone.Ui(() => Map.Pins.Select(p => (int)p.Tag).OrderBy(id => id).ToArray());
+        string Alert => phone.Alerts.Select(a => a.Message).LastOrDefault();
+
+        (double Lat, double Lon, double Km) Camera => phone.Ui(() =>
+        {
+            var r = Map.Region;
+            return ((r.NearLeft.Latitude + r.FarLeft.Latitude) / 2, (r.FarLeft.Longitude + r.FarRight.Longitude) / 2, HaversineUtil.GetMapVisibleRadius(r));
+        });
+
+        void AssertCamera(double lat, double lon, double km)
+        {
+            var c = Camera;
+            Assert.Equal(lat, c.Lat, 3);
+            Assert.Equal(lon, c.Lon, 3);
+            Assert.Equal(km, c.Km, 0);
+        }
+
+        static string Photo(int width, int height)
+        {
+            var path = Path.Combine(Path.GetTempPath(), $"dramenex-photo-{width}x{height}.png");
+            using (var bitmap = new SKBitmap(width, height))
+            {
+                bitmap.Erase(SKColors.Teal);
+                using (var file = File.Create(path))
+                    bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+            }
+            return path;
+        }
+
+        void OpenLogin()
+        {
+            phone.Menu();
+            phone.Tap("Entrar");
+            Assert.IsType<UserLoginPage>(phone.TopPage);
+        }
+
+        void LogIn(string email, string password)
+        {
+            OpenLogin();
+            phone.Type("E-mail", email);
+            phone.Type("Senha", password);
+            phone.Tap("Entrar");
+        }
+
+        [Fact]
+        public void J01_DataLoadsOnceOnlineAndMovesTheMapToTheUser()
+        {
+            Start(new PhoneOptions { Offline = true });
+            Assert.IsType<MainMapPage>(phone.TopPage);
+            Assert.Empty(PinSites);
+
+            phone.Online();
+
+            Assert.True(phone.WaitUntil(() => Map.Pins.Count == 6 && Math.Abs(HaversineUtil.GetMapVisibleRadius(Map.Region) - 5) < 0.1, 20000), phone.Screen());
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, PinSites);
+            AssertCamera(Lat, Lon, 5);
+        }
+
+        [Fact]
+        public void J02_StartChecksPermissionReadsPositionAndOpensTheMap()
+        {
+            Start();
+
+            Assert.Equal(PermissionStatus.Granted, StandInDevice.LocationPermission);
+            Assert.Equal(Lat, UserPosition.CurrentLat);
+            Assert.IsType<MainMapPage>(phone.TopPage);
+            Assert.IsType<InitialLoadingPage>(phone.Ui(() => Application.Current.MainPage));
+            AssertCamera(Lat, Lon, 6);
+            var arrow = phone.Ui(() => Application.Current.MainPage.FindByName<VisualElement>("arrowCircle1"));
+            var before = phone.Ui(() => arrow.Rotation);
+            System.Threading.Thread.Sleep(200);
+            Assert.NotEqual(before, phone.Ui(() => arrow.Rotation));
+        }
+
+        [Fact]
+        public void J03_MapShowsTheSitesInTheVisibleRadiusWithCompanyIcons()
+        {
+            UserPosition.CurrentLat = UserPosition.DefaultLat;
+            UserPosition.CurrentLon = UserPosition.DefaultLon;
+            Start(new PhoneOptions { NoGps = true });
+            AssertCamera(UserPosition.DefaultLat, UserPosition.DefaultLon, 320);
+            Assert.Equal(Enumerable.Range(1, 10), PinSites);
+
+            phone.Move(-29.6143, -52.1932, 3);
+            Assert.Equal(new[] { 7, 8 }, PinSites);
+
+            phone.Move(Lat, Lon, 6);
+            var icons = phone.Ui(() => Map.Pins.ToDictionary(p => (int)p.Tag, p => p.Icon.ToString()));
+            Assert.Equal("pin_belterel_primary.png", icons[1]);
+            Assert.Equal("pin_welsano_primary.png", icons[2]);
+            Assert.Equal("pin_norritor_primary.png", icons[3]);
+            Assert.StartsWith("marker #", icons[4]);
+            // Sites 5 and 6 share their coordinates in the data; one pin is moved so both show.
+            Assert.Equal(6, phone.Ui(() => Map.Pins.Select(p => p.Position).Distinct().Count()));
+        }
+
+        [Fact]
+        public void J04_TappingAResidueFiltersThePinsAndTappingItAgainClears()
+        {
+            Start();
+            phone.Tap("vidro");
+            Assert.Equal("Filtrando por vidro", MapViewModel.ResidueSelectionPanelTitle);
+            Assert.Equal(new[] { 1 }, PinSites);
+
+            phone.Move(Lat, Lon, 5);
+            Assert.Equal(new[] { 1 }, PinSites);
+
+            phone.Tap("vidro");
+            Assert.Equal("O que você precisa descartar hoje?", MapViewModel.ResidueSelectionPanelTitle);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, PinSites);
+        }
+
+        [Fact]
+        public void J05_TappingAPinOpensItsInfoAndTheMapOrBackClosesIt()
+        {
+            Start();
+            phone.Pin("Ecoponto Centro");
+
+            Assert.True(SiteInfoShown);
+            var info = SiteInfo;
+            var site = APIService.GetSiteById(1);
+            Assert.Equal("Ecoponto Centro", info.SiteName);
+            Assert.Equal("Belterel", info.SiteCompany);
+            Assert.True(info.SiteAddressExists && info.SiteContactExists && info.SiteEmailExists && info.SiteWebsiteExists && info.SiteObservationsExists);
+            Assert.Equal(BusinessDaysUtil.FormatBusinessHoursToString(site.SiteBusinessHours), info.SiteBusinessHours);
+            var distance = HaversineUtil.DistanceBetweenTwoPoints(Lat, Lon, site.SitePosition.X, site.SitePosition.Y);
+            Assert.Equal($"A {Math.Round(distance * 1000, 0)} metros", info.DistanceToSite);
+            Assert.Equal(new[] { "papel", "pilhas", "plástico", "vidro" }, info.SiteResidues.Select(r => r.ResidueName));
+            Assert.Equal("pin_belterel_accent.png", phone.Ui(() => Map.Pins.First(p => (int)p.Tag == 1).Icon.ToString()));
+
+            phone.Pin("Ecoponto Centro");
+            Assert.False(SiteInfoShown);
+            Assert.Equal("pin_belterel_primary.png", phone.Ui(() => Map.Pins.First(p => (int)p.Tag == 1).Icon.ToString()));
+
+            phone.Pin("Partner School");
+            phone.MapClick();
+            Assert.False(SiteInfoShown);
+
+            phone.Pin("Partner School");
+            Assert.Equal("pin_norritor_accent.png", phone.Ui(() => Map.Pins.First(p => (int)p.Tag == 3).Icon.ToString()));
+            phone.Back();
+            Assert.False(SiteInfoShown);
+            Assert.IsType<MainMapPage>(phone.TopPage);
+        }
+
+        [Fact]
+        public void J06_SiteActionsOpenMapsRouteDialerWebsiteAndEmail()
+        {
+            Start();
+            phone.Pin("Ecoponto Centro");
+            var site = APIService.GetSiteById(1);
+
+            phone.Tap("Abrir no mapa");
+            Assert.StartsWith("maps -29.", StandInDevice.LastAction);
+            Assert.EndsWith("Ecoponto Centro", StandInDevice.LastAction);
+            phone.Tap("Como chegar");
+            Assert.EndsWith("Ecoponto Centro walking", StandInDevice.LastAction);
+            phone.Tap("Ligar");
+            Assert.Equal("dialer " + site.SitePhone.Trim(), StandInDevice.LastAction);
+            phone.Tap("Site");
+            Assert.Equal("browser " + site.SiteWebsite.Trim(), StandInDevice.LastAction);
+            phone.Tap("E-mail");
+            Assert.Equal($"email {site.SiteEmail.Trim()} Informações sobre o EcoPonto Ecoponto Centro", StandInDevice.LastAction);
+        }
+
+        [Fact]
+        public void J07_CitySearchMovesTheMapAndGeocodesCitiesWithoutCoordinates()
+        {
+            Start();
+            phone.Tap("Cidades");
+            Assert.Contains("Venâncio Aires", phone.Screen());
+            phone.Pick("Venâncio Aires");
+            AssertCamera(-29.6143, -52.1932, 5);
+
+            phone.Tap("Cidades");
+            phone.Pick("Vera Cruz");
+            AssertCamera(-29.7184, -52.5152, 5);
+
+            // Where no site is shown the data is not valid, so the city cannot be looked up.
+            phone.Move(-29.0, -51.0, 3);
+            phone.Tap("Cidades");
+            phone.Pick("Vera Cruz");
+            Assert.Equal("Certifique-se que há conexão com a internet e tente novamente.", Alert);
+            phone.Tap("OK");
+            AssertCamera(-29.0, -51.0, 3);
+        }
+
+        [Fact]
+        public void J08_SelectiveCollectionShowsNearCompaniesWhenZoomedIn()
+        {
+            Start();
+            Assert.True(MapViewModel.HasSelectiveCollection);
+            phone.Tap("Coleta seletiva");
+            Assert.IsType<SelectiveCollectionPage>(phone.TopPage);
+            Assert.Contains("Coopersul", phone.Screen());
+            phone.Tap("Acessar link");
+            Assert.Equal("browser https://coopersul.example/coleta-seletiva", StandInDevice.LastAction);
+            phone.Tap("Abrir arquivo");
+            Assert.EndsWith("/arquivoColetaSeletiva/42", StandInDevice.LastAction);
+            phone.Tap("close_icon");
+            Assert.IsType<MainMapPage>(phone.TopPage);
+
+            phone.Move(Lat, Lon, 40);
+            Assert.False(MapViewModel.HasSelectiveCollection);
+            phone.Move(-29.0, -51.0, 3);
+            Assert.False(MapViewModel.HasSelectiveCollection);
+        }
+
+        [Fact]
+        public void J09_SideMenuSignsInWithGoogleAndOutAgain()
+        {
+            Start(new PhoneOptions { Account = "Maria Google;maria.google@teste.example" });
+            phone.Menu();
+            Assert.Contains("versão 1.0.0", phone.Screen());
+            phone.Tap("Entrar com Google");
+
+            Assert.True(Settings.IsUserLoggedIn);
+            Assert.Equal("maria.google@teste.example", Settings.LoggedInUser.UserEmail);
+            Assert.False(string.IsNullOrEmpty(Settings.AuthorizationToken));
+            Assert.Contains("Maria Google", phone.Screen());
+
+            phone.Tap("Sair");
+            Assert.False(Settings.IsUserLoggedIn);
+            Assert.Contains("Entrar com Google", phone.Screen());
+        }
+
+        [Fact]
+        public void J10_LoginStoresTheUserAndClosesAndUnknownUsersAreTold()
+        {
+            app.Register("João Login", "joao.login@teste.example", "senha1");
+            Start();
+            LogIn("joao.login@teste.example", "errada");
+            Assert.Equal("Usuário não encontrado.", Alert);
+            phone.Tap("Ok");
+            Assert.False(Settings.IsUserLoggedIn);
+
+            phone.Type("Senha", "senha1");
+            phone.Tap("Entrar");
+            Assert.True(Settings.IsUserLoggedIn);
+            Assert.Equal("João Login", Settings.LoggedInUser.UserName);
+            Assert.False(string.IsNullOrEmpty(Settings.AuthorizationToken));
+            Assert.DoesNotContain(phone.Ui(() => Application.Current.MainPage.Navigation.ModalStack), p => p is NavigationPage n && n.RootPage is UserLoginPage);
+            phone.Menu();
+            Assert.Contains("João Login", phone.Screen());
+        }
+
+        [Fact]
+        public void J11_RegisterChecksPasswordsCropsThePhotoAndLogsIn()
+        {
+            Start();
+            OpenLogin();
+            phone.Tap("Esqueci minha senha");
+            Assert.IsType<UserRecoverPasswordPage>(phone.TopPage);
+            phone.Back();
+            phone.Tap("Registrar");
+            Assert.IsType<UserRegisterPage>(phone.TopPage);
+
+            phone.Type("Nome completo", "Carla Nova");
+            phone.Type("E-mail", "carla.nova@teste.example");
+            phone.Type("Senha", "abc123");
+            phone.Type("Repita a senha", "abc124");
+            phone.Tap("Registrar");
+            Assert.Equal("As senhas não são iguais.", Alert);
+            phone.Tap("Ok");
+
+            phone.Photo(Photo(400, 250));
+            phone.Tap("add_icon");
+            var avatar = phone.Ui(() => ((UserRegisterPageViewModel)phone.TopPage.BindingContext).UserRegistration.UserAvatarImage);
+            using (var bitmap = SKBitmap.Decode(avatar))
+                Assert.Equal((250, 250), (bitmap.Width, bitmap.Height));
+            Assert.Contains("[image photo]", phone.Screen());
+
+            phone.Type("Repita a senha", "abc123");
+            phone.Tap("Registrar");
+            Assert.True(Settings.IsUserLoggedIn);
+            Assert.Equal("Carla Nova", Settings.LoggedInUser.UserName);
+            Assert.Equal(avatar, Settings.LoggedInUser.UserAvatarImage);
+            Assert.Single(phone.Ui(() => Application.Current.MainPage.Navigation.ModalStack));
+        }
+
+        [Fact]
+        public void J12_PrivacyPolicyShowsTheEmbeddedText()
+        {
+            Start();
+            OpenLogin();
+            phone.Tap("Registrar");
+            phone.Tap("políticas de privacidade");
+            Assert.IsType<PrivacyPolicyPage>(phone.TopPage);
+            var html = phone.Ui(() => ((PrivacyPolicyPageViewModel)phone.TopPage.BindingContext).PrivacyPolicyHTML.Html);
+            Assert.Contains("<h2>Políticas de Privacidade</h2>", html);
+        }
+
+        [Fact]
+        public void J13_RecoverPasswordSendsTheLinkOrSaysTheUserIsUnknown()
+        {
+            app.Register("Rita Recupera", "rita.recupera@teste.example", "segredo");
+            Start();
+            OpenLogin();
+            phone.Tap("Esqueci minha senha");
+            phone.Tap("Enviar");
+            Assert.Equal("Usuário não encontrado.", Alert);
+            phone.Tap("Ok");
+
+            phone.Type("E-mail", "rita.recupera@teste.example");
+            phone.Tap("Enviar");
+            Assert.Equal("E-mail enviado", phone.Alerts.Last().Title);
+            phone.Tap("Ok");
+            Assert.IsType<UserLoginPage>(phone.TopPage);
+        }
+
+        [Fact]
+        public void J14_SettingsEditProfileNotificationsAndLogOff()
+        {
+            app.Register("Sérgio Ajustes", "sergio.ajustes@teste.example", "senha9");
+            Start();
+            LogIn("sergio.ajustes@teste.example", "senha9");
+            phone.Menu();
+            phone.Tap("Configurações");
+            Assert.IsType<SettingsPage>(phone.TopPage);
+
+            phone.Tap("Editar perfil");
+            var register = (UserRegisterPageViewModel)phone.TopPage.BindingContext;
+            Assert.False(register.IsRegister);
+            Assert.Equal("Sérgio Ajustes", register.UserRegistration.UserName);
+            Assert.Contains("[Nome completo: Sérgio Ajustes]", phone.Screen());
+            phone.Tap("close_icon");
+            Assert.IsType<SettingsPage>(phone.TopPage);
+
+            phone.Tap("Notificações");
+            Assert.Equal("settings", StandInDevice.LastAction);
+
+            phone.Tap("Sair da conta");
+            phone.Tap("Não");
+            Assert.True(Settings.IsUserLoggedIn);
+            phone.Tap("Sair da conta");
+            phone.Tap("Sim");
+            Assert.False(Settings.IsUserLoggedIn);
+            Assert.Null(Settings.LoggedInUser);
+            Assert.Null(Settings.AuthorizationToken);
+            Assert.IsNotType<SettingsPage>(phone.TopPage);
+        }
+
+        [Fact]
+        public void J15_AboutShowsTheVersionAndOpensEachLink()
+        {
+            Start();
+            phone.Menu();
+            phone.Tap("Sobre");
+            Assert.Contains("versão 1.0.0 - b1", phone.Screen());
+
+            var opened = new List<string>();
+            Action<string> record = opened.Add;
+            StandInDevice.Launched += record;
+            try
+            {
+                phone.Ui(() =>
+                {
+                    var page = phone.TopPage;
+                    foreach (var view in page.Descendants().OfType<View>())
+                    {
+                        foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.Command != ((AboutPageViewModel)page.BindingContext).CloseModal))
+                            tap.SendTapped(view);
+                        (view as Button)?.SendClicked();
+                    }
+                });
+                phone.Settle();
+            }
+            finally
+            {
+                StandInDevice.Launched -= record;
+            }
+            Assert.Equal(8, opened.Distinct().Count());
+            Assert.All(opened, line => Assert.StartsWith("browser http", line));
+            phone.Tap("close_icon");
+            Assert.IsNotType<AboutPage>(phone.TopPage);
+        }
+
+        [Fact]
+        public void J16_ChangeDataPageShowsTheCroppedAvatar()
+        {
+            Start();
+            phone.Ui(() => ((PrismApplication)Application.Current).NavigationService.NavigateAsync("NavigationPage/UserChangeDataPage", null, true));
+            phone.Settle();
+            Assert.IsType<UserChangeDataPage>(phone.TopPage);
+
+            phone.Photo(Photo(300, 500));
+            phone.Tap("add_icon");
+            var viewModel = (UserChangeDataPageViewModel)phone.TopPage.BindingContext;
+            Assert.True(viewModel.IsAvatarImageVisible);
+            Assert.NotNull(viewModel.AvatarImageSource);
+
+            phone.Tap("add_icon");
+            Assert.False(viewModel.IsAvatarImageVisible);
+        }
+    }
+}
