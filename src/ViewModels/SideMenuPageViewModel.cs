@@ -226,7 +226,7 @@ namespace DrameNex.ViewModels
                 {
                     // The token is stored first, then user and login flag. RefreshUserStatus then
                     // notifies the bindings that read these from Settings.
-                    var oauthRes = APIService._connection.CreateOAuthUser(newUser).Result;
+                    var oauthRes = await APIService._connection.CreateOAuthUser(newUser);
                     Settings.AuthorizationToken = oauthRes.Token;
                     LoggedInUser = oauthRes.User;
                     IsUserLoggedIn = true;

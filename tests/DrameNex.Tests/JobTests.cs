@@ -15,6 +15,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.GoogleMaps.Clustering;
 using Xunit;
+using Location = Xamarin.Essentials.Location;
 
 namespace DrameNex.Tests
 {
@@ -305,6 +306,7 @@ namespace DrameNex.Tests
 
             phone.Photo(Photo(400, 250));
             phone.Tap("add_icon");
+            Assert.True(phone.WaitUntil(() => ((UserRegisterPageViewModel)phone.TopPage.BindingContext).IsAvatarImageVisible, 5000));
             var avatar = phone.Ui(() => ((UserRegisterPageViewModel)phone.TopPage.BindingContext).UserRegistration.UserAvatarImage);
             using (var bitmap = SKBitmap.Decode(avatar))
                 Assert.Equal((250, 250), (bitmap.Width, bitmap.Height));
@@ -426,11 +428,118 @@ namespace DrameNex.Tests
             phone.Photo(Photo(300, 500));
             phone.Tap("add_icon");
             var viewModel = (UserChangeDataPageViewModel)phone.TopPage.BindingContext;
-            Assert.True(viewModel.IsAvatarImageVisible);
+            Assert.True(phone.WaitUntil(() => viewModel.IsAvatarImageVisible, 5000));
             Assert.NotNull(viewModel.AvatarImageSource);
 
             phone.Tap("add_icon");
             Assert.False(viewModel.IsAvatarImageVisible);
+        }
+
+        [Fact]
+        public void R01_ShownSitesAreThoseInTheRadiusAndFiltersNeedEveryResidue()
+        {
+            Start();
+            phone.Ui(() =>
+            {
+                Assert.True(APIService.UpdateMapPins(new Location(Lat, Lon), 6));
+                Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, APIService.GetAllSites().Select(s => s.SiteId).OrderBy(id => id));
+                Assert.Equal(new[] { 1, 2, 3, 4, 5 }, APIService.GetSitesOfResidueList(new List<int> { 2 }).Select(s => s.SiteId));
+                Assert.Equal(new[] { 2, 5 }, APIService.GetSitesOfResidueList(new List<int> { 2, 4 }).Select(s => s.SiteId));
+                Assert.Equal(6, APIService.GetSitesOfResidueList(new List<int>()).Count);
+                Assert.Equal(new[] { "Santa Cruz do Sul" }, APIService.GetAllCities());
+
+                var residues = APIService.GetAllResidues().Select(r => r.ResidueName).ToList();
+                Assert.Equal(7, residues.Distinct().Count());
+                Assert.Equal(7, residues.Count);
+                Assert.DoesNotContain("Medicamentos", residues);
+
+                Assert.True(APIService.UpdateMapPins(null, 1));
+                Assert.Equal(6, APIService.GetAllSites().Count);
+
+                var cities = APIService.GetCitiesWithCountryInfo();
+                Assert.Equal(new[] { "Santa Cruz do Sul", "Venâncio Aires", "Vera Cruz" }, cities.Select(c => c.CityName));
+                Assert.Null(cities[2].CityLatitude);
+            });
+        }
+
+        [Fact]
+        public void R02_CompaniesAreSearchedWithinAtLeast15KmNearestFirst()
+        {
+            Start();
+            phone.Ui(() =>
+            {
+                Assert.True(APIService.UpdateCompaniesWithCollectiveSelection(new Location(Lat, Lon), 5));
+                Assert.Equal(new[] { "Coopersul" }, APIService.GetAllCompaniesWithSelectiveCollection().Select(c => c.CompanyName));
+
+                Assert.True(APIService.UpdateCompaniesWithCollectiveSelection(new Location(-29.65, -52.25), 30));
+                var companies = APIService.GetAllCompaniesWithSelectiveCollection();
+                Assert.Equal(new[] { "Prefeitura de Venâncio Aires", "Coopersul" }, companies.Select(c => c.CompanyName));
+                Assert.True(companies[0].TotalDistance < companies[1].TotalDistance);
+
+                Assert.False(APIService.UpdateCompaniesWithCollectiveSelection(null, 5));
+            });
+        }
+
+        [Fact]
+        public void R03_SiteInfoHidesMissingFieldsAndFallsBackToTheCompany()
+        {
+            Start();
+            phone.Pin("Welsano");
+            var info = SiteInfo;
+            Assert.False(info.SiteContactNameExists);
+            Assert.False(info.SiteObservationsExists);
+            Assert.Equal("coleta@welsano.example", info.SiteEmail);
+
+            phone.Pin("Partner School");
+            Assert.Equal("Ana Norri", info.SiteContactName);
+            Assert.False(info.SiteContactExists);
+            Assert.False(info.SiteWebsiteExists);
+            phone.Tap("Abrir no mapa");
+            Assert.EndsWith("Partner School", StandInDevice.LastAction);
+
+            phone.Pin("Supermercado");
+            Assert.False(info.SiteBusinessHoursExists);
+            Assert.False(info.SiteEmailExists);
+            Assert.True(info.SiteContactExists);
+        }
+
+        [Fact]
+        public void R04_WithoutLocationPermissionTheMapOpensWithoutDistances()
+        {
+            Start(new PhoneOptions { DenyLocation = true });
+            Assert.IsType<MainMapPage>(phone.TopPage);
+            Assert.False(AppStatusUtil.Current.HasLocationPerm);
+            phone.Pin("Ecoponto Centro");
+            Assert.Equal("Ecoponto Centro", SiteInfo.SiteName);
+            Assert.Null(SiteInfo.DistanceToSite);
+        }
+
+        [Fact]
+        public void R05_RegisterWithoutRepeatSkipsTheCheckAndATakenEmailIsRefused()
+        {
+            app.Register("Paulo Antigo", "paulo.antigo@teste.example", "x1");
+            Start();
+            OpenLogin();
+            phone.Tap("Registrar");
+            phone.Type("Nome completo", "Paulo Novo");
+            phone.Type("E-mail", "paulo.antigo@teste.example");
+            phone.Type("Senha", "y2");
+            phone.Tap("Registrar");
+            Assert.Equal("E-mail já cadastrado.", Alert);
+            phone.Tap("Ok");
+            Assert.False(Settings.IsUserLoggedIn);
+            Assert.IsType<UserRegisterPage>(phone.TopPage);
+        }
+
+        [Fact]
+        public void R06_SignInWithTheEmailOfAPasswordAccountIsRefused()
+        {
+            app.Register("Ana Senha", "ana.senha@teste.example", "x1");
+            Start(new PhoneOptions { Account = "Ana Face;ana.senha@teste.example" });
+            phone.Menu();
+            phone.Tap("Entrar com Facebook");
+            Assert.Equal("E-mail já cadastrado.", Alert);
+            Assert.False(Settings.IsUserLoggedIn);
         }
     }
 }
