@@ -83,14 +83,15 @@ public sealed partial class Phone
 
     public void Ui(Action a) => loop.Send(_ => a(), null);
 
-    // Settled: no HTTP request in flight, no transition running, and no UI work (animation frames aside) for
-    // 300 ms, or only polling for a second. False when the timeout came first.
+    // Settled: no HTTP request in flight, no background work waiting for a pool thread, no transition running,
+    // and no UI work (animation frames aside) for 300 ms, or only polling for a second. False when the timeout
+    // came first.
     public bool Settle(int timeoutMs = 15000)
     {
         var clock = Stopwatch.StartNew();
         while (clock.ElapsedMilliseconds < timeoutMs)
         {
-            if (HttpInFlight == 0 && loop.IsQuiet(300)) return true;
+            if (HttpInFlight == 0 && ThreadPool.PendingWorkItemCount == 0 && loop.IsQuiet(300)) return true;
             Thread.Sleep(15);
         }
         return false;
