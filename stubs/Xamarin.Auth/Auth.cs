@@ -46,7 +46,6 @@ namespace Xamarin.Auth
         public event EventHandler<AuthenticatorErrorEventArgs> Error;
 
         internal void OnCompleted(Account account) => Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(account));
-        internal void OnError(string message) => Error?.Invoke(this, new AuthenticatorErrorEventArgs(message));
     }
 
     public class OAuth2Authenticator : Authenticator
@@ -55,25 +54,15 @@ namespace Xamarin.Auth
             Uri accessTokenUrl, Func<IDictionary<string, string>, Task<string>> getUsernameAsync = null, bool isUsingNativeUI = false)
             : this(clientId, scope, authorizeUrl, redirectUrl, getUsernameAsync, isUsingNativeUI)
         {
-            ClientSecret = clientSecret;
-            AccessTokenUrl = accessTokenUrl;
         }
 
         public OAuth2Authenticator(string clientId, string scope, Uri authorizeUrl, Uri redirectUrl,
             Func<IDictionary<string, string>, Task<string>> getUsernameAsync = null, bool isUsingNativeUI = false)
         {
-            ClientId = clientId;
-            Scope = scope;
             AuthorizeUrl = authorizeUrl;
-            RedirectUrl = redirectUrl;
         }
 
-        public string ClientId { get; }
-        public string ClientSecret { get; }
-        public string Scope { get; }
         public Uri AuthorizeUrl { get; }
-        public Uri RedirectUrl { get; }
-        public Uri AccessTokenUrl { get; }
     }
 
     public class Response
