@@ -17,7 +17,7 @@ namespace DrameNexServer
     record SiteData(int Id, string Title, string Address, double Lat, double Lng, string City, string Company, List<int> Residues,
         string ContactName, string Phone, string Email, string Website, string Observations, List<string> Hours);
 
-    record UserRegistrationDTO(bool LoginType, string AuthId, string UserName, string UserEmail, byte[] UserAvatarImage,
+    record UserRegistrationDTO(string AuthId, string UserName, string UserEmail, byte[] UserAvatarImage,
         string UserAccountPassword);
 
     class StoredUser

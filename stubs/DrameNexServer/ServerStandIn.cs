@@ -33,7 +33,7 @@ namespace DrameNexServer
             api.MapGet("/companies/selectivecollectors", () => data.Companies.Where(c => c.SelectiveCollection).Select(c => new
             {
                 companyName = c.Name, cityLatitude = CityCoords(data, c.City)?.Lat, cityLongitude = CityCoords(data, c.City)?.Lng,
-                totalDistance = 0m, companySelectiveCollectionInfo = c.Info, companySelectiveCollectionLink = c.Link, fileId = c.FileId
+                companySelectiveCollectionInfo = c.Info, companySelectiveCollectionLink = c.Link, fileId = c.FileId
             }));
             api.MapGet("/residues", () => data.Sites.SelectMany(s => s.Residues).Distinct().OrderBy(id => id)
                 .Select(id => ResidueOut(data, id)));
@@ -88,11 +88,7 @@ namespace DrameNexServer
                 var city = data.Cities.FirstOrDefault(c => Fold(c.Name) == name);
                 if (city == null)
                     return Results.Json(new { results = new object[0], status = "ZERO_RESULTS" });
-                var result = new
-                {
-                    formatted_address = $"{city.Name}, {city.State}, {city.Country}",
-                    geometry = new { location = new { lat = city.Lat, lng = city.Lng } }
-                };
+                var result = new { geometry = new { location = new { lat = city.Lat, lng = city.Lng } } };
                 return Results.Json(new { results = new[] { result }, status = "OK" });
             });
 

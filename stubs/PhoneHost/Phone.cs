@@ -31,13 +31,12 @@ public sealed partial class Phone
     List<Page> shown = new List<Page>();
     VisualElement focused;
 
-    public readonly List<Exception> Errors = new List<Exception>();
     public static event Action<Exception> Error;    // an exception the app let escape on the UI thread
     public static int HttpInFlight => Volatile.Read(ref httpInFlight);
 
     Phone()
     {
-        loop.Error += e => { lock (Errors) Errors.Add(e); Error?.Invoke(e); };
+        loop.Error += e => Error?.Invoke(e);
         loop.Idle = Refresh;
         Device.PlatformServices = new HostPlatform(loop);
         Device.Info = new HostDeviceInfo();

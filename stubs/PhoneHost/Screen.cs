@@ -168,14 +168,15 @@ public sealed partial class Phone
         a.SetResult(accept);
     }
 
-    // The first item whose text is the one wanted (case aside), else the first that contains it.
-    static T Find<T>(IEnumerable<T> items, Func<T, string> text, string wanted, string what)
+    // The nth (from 1) of the items whose text is the one wanted (case aside), else of those that contain it.
+    static T Find<T>(IEnumerable<T> items, Func<T, string> text, string wanted, string what, int nth = 1)
     {
         var list = items.ToList();
         wanted = wanted.Trim();
-        int found = list.FindIndex(i => string.Equals((text(i) ?? "").Trim(), wanted, StringComparison.OrdinalIgnoreCase));
-        if (found < 0) found = list.FindIndex(i => (text(i) ?? "").Contains(wanted, StringComparison.OrdinalIgnoreCase));
-        return found >= 0 ? list[found] : throw new PhoneException("no " + what + " holds \"" + wanted + "\" on this screen");
+        var found = list.Where(i => string.Equals((text(i) ?? "").Trim(), wanted, StringComparison.OrdinalIgnoreCase)).ToList();
+        if (found.Count == 0) found = list.Where(i => (text(i) ?? "").Contains(wanted, StringComparison.OrdinalIgnoreCase)).ToList();
+        return nth <= found.Count ? found[nth - 1]
+            : throw new PhoneException("no " + what + " holds \"" + wanted + "\"" + (nth > 1 ? " #" + nth : "") + " on this screen");
     }
 
     void Do(Action<Shot> input)
@@ -187,11 +188,17 @@ public sealed partial class Phone
     static GMap MapOf(Shot s) => s.Views.OfType<GMap>().FirstOrDefault() ?? throw new PhoneException("no map on this screen");
 
     public string Screen() => Ui(() => string.Join(Environment.NewLine, Look().Lines));
-    public void Tap(string text) => Do(s => Find(s.Taps.OrderBy(t => t.Rank), t => t.Text, text, "tappable item").Act());
+    // "TEXT #N" taps the N-th of the items that plain TEXT chooses from.
+    public void Tap(string text)
+    {
+        var nth = Regex.Match(text.Trim(), @"^(.+?)\s+#([1-9][0-9]{0,8})$");
+        if (nth.Success) text = nth.Groups[1].Value;
+        Do(s => Find(s.Taps.OrderBy(t => t.Rank), t => t.Text, text, "tappable item", nth.Success ? int.Parse(nth.Groups[2].Value) : 1).Act());
+    }
     public void Type(string placeholder, string text) =>
         Do(s => ((IElementController)Find(s.Views.OfType<InputView>(), i => i.Placeholder, placeholder, "entry")).SetValueFromRenderer(InputView.TextProperty, text));
     public void Pin(string label) => Do(s => MapOf(s).SendPinClicked(Find(MapOf(s).Pins, PinName, label, "pin")));
-    public void MapClick() => Do(s => MapOf(s).SendMapClicked(MapOf(s).Region == null ? new Position(0, 0) : Center(MapOf(s))));
+    public void MapClick() => Do(s => MapOf(s).SendMapClicked());
     public void Move(double latitude, double longitude, double km) =>
         Do(s => MapOf(s).MoveToRegion(MapSpan.FromCenterAndRadius(new Position(latitude, longitude), Distance.FromKilometers(km))));
     public void Menu() => Do(s => (TopChain().OfType<MasterDetailPage>().FirstOrDefault() ?? throw new PhoneException("no side menu here")).IsPresented = true);

@@ -35,10 +35,7 @@ namespace Prism.Ioc
 
     class ContainerRegistry : IContainerRegistry
     {
-        internal static readonly Dictionary<string, System.Type> Pages = new Dictionary<string, System.Type>
-        {
-            ["NavigationPage"] = typeof(NavigationPage)
-        };
+        internal static readonly Dictionary<string, System.Type> Pages = new Dictionary<string, System.Type>();
 
         public void RegisterForNavigation<TView>() where TView : Page => Pages[typeof(TView).Name] = typeof(TView);
     }

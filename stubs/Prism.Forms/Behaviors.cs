@@ -11,7 +11,6 @@ namespace Prism.Behaviors
     {
         public static readonly BindableProperty EventNameProperty = Create(nameof(EventName), typeof(string));
         public static readonly BindableProperty CommandProperty = Create(nameof(Command), typeof(ICommand));
-        public static readonly BindableProperty CommandParameterProperty = Create(nameof(CommandParameter), typeof(object));
         public static readonly BindableProperty EventArgsParameterPathProperty = Create(nameof(EventArgsParameterPath), typeof(string));
 
         static BindableProperty Create(string name, Type type) => BindableProperty.Create(name, type, typeof(EventToCommandBehavior));
@@ -22,7 +21,6 @@ namespace Prism.Behaviors
 
         public string EventName { get => (string)GetValue(EventNameProperty); set => SetValue(EventNameProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public string EventArgsParameterPath { get => (string)GetValue(EventArgsParameterPathProperty); set => SetValue(EventArgsParameterPathProperty, value); }
 
         protected override void OnAttachedTo(VisualElement bindable)
@@ -55,8 +53,8 @@ namespace Prism.Behaviors
             var command = Command;
             if (command == null)
                 return;
-            object parameter = CommandParameter;
-            if (parameter == null && !string.IsNullOrEmpty(EventArgsParameterPath))
+            object parameter = null;
+            if (!string.IsNullOrEmpty(EventArgsParameterPath))
             {
                 parameter = args;
                 foreach (var part in EventArgsParameterPath.Split('.'))

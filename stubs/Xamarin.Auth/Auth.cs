@@ -17,13 +17,8 @@ namespace Xamarin.Auth
 
     public class Account
     {
-        public Account(string username, IDictionary<string, string> properties)
-        {
-            Username = username;
-            Properties = new Dictionary<string, string>(properties ?? new Dictionary<string, string>());
-        }
+        public Account(IDictionary<string, string> properties) => Properties = new Dictionary<string, string>(properties);
 
-        public string Username { get; set; }
         public Dictionary<string, string> Properties { get; }
     }
 
@@ -36,8 +31,6 @@ namespace Xamarin.Auth
 
     public class AuthenticatorErrorEventArgs : EventArgs
     {
-        public AuthenticatorErrorEventArgs(string message) => Message = message;
-        public string Message { get; }
     }
 
     public abstract class Authenticator
@@ -113,7 +106,7 @@ namespace Xamarin.Auth.Presenters
             var email = SignInStandIn.Email ?? "";
             var hash = SHA256.HashData(Encoding.UTF8.GetBytes(provider + ":" + email.ToLowerInvariant()));
             var id = provider + "-" + Convert.ToHexString(hash, 0, 8).ToLowerInvariant();
-            authenticator.OnCompleted(new Account(SignInStandIn.Name, new Dictionary<string, string>
+            authenticator.OnCompleted(new Account(new Dictionary<string, string>
             {
                 ["id"] = id, ["name"] = SignInStandIn.Name, ["email"] = SignInStandIn.Email, ["access_token"] = "token-" + id
             }));

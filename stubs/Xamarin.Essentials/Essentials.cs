@@ -7,12 +7,12 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
-    public enum EnergySaverStatus { Unknown, On, Off }
-    public enum BrowserLaunchMode { SystemPreferred, External }
-    public enum BrowserTitleMode { Default, Show, Hide }
-    public enum NavigationMode { None, Default, Bicycling, Driving, Transit, Walking }
+    public enum NetworkAccess { None, Internet }
+    public enum PermissionStatus { Unknown, Denied, Granted }
+    public enum EnergySaverStatus { Off }
+    public enum BrowserLaunchMode { SystemPreferred }
+    public enum BrowserTitleMode { Show }
+    public enum NavigationMode { None, Walking }    // None: the mode of options that set none
 
     public static class StandInDevice
     {

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 
 namespace Xamarin.Forms.GoogleMaps
 {
-    public enum PinType { Generic, Place, SavedPin, SearchResult }
+    public enum PinType { Place }
 
     public struct Position
     {
@@ -84,13 +84,10 @@ namespace Xamarin.Forms.GoogleMaps
     {
         public PinClickedEventArgs(Pin pin) => Pin = pin;
         public Pin Pin { get; }
-        public bool Handled { get; set; }
     }
 
     public class MapClickedEventArgs : EventArgs
     {
-        public MapClickedEventArgs(Position point) => Point = point;
-        public Position Point { get; }
     }
 
     public class BitmapDescriptor
@@ -152,14 +149,9 @@ namespace Xamarin.Forms.GoogleMaps
             Device.BeginInvokeOnMainThread(() => CameraIdled?.Invoke(this, new CameraIdledEventArgs(camera)));
         }
 
-        public bool SendPinClicked(Pin pin)
-        {
-            var args = new PinClickedEventArgs(pin);
-            PinClicked?.Invoke(this, args);
-            return args.Handled;
-        }
+        public void SendPinClicked(Pin pin) => PinClicked?.Invoke(this, new PinClickedEventArgs(pin));
 
-        public void SendMapClicked(Position point) => MapClicked?.Invoke(this, new MapClickedEventArgs(point));
+        public void SendMapClicked() => MapClicked?.Invoke(this, new MapClickedEventArgs());
     }
 }
 
@@ -167,7 +159,7 @@ namespace Xamarin.Forms.GoogleMaps.Clustering
 {
     using System.Collections.Generic;
 
-    public enum ClusterAlgorithm { GridBasedClustering, NonHierarchicalDistanceBasedClustering, VisibleNonHierarchicalDistanceBasedClustering }
+    public enum ClusterAlgorithm { GridBasedClustering }
 
     public class ClusterOptions
     {

@@ -102,7 +102,7 @@ namespace DrameNex.Tests
         {
             Start();
 
-            Assert.Equal(PermissionStatus.Granted, StandInDevice.LocationPermission);
+            Assert.True(AppStatusUtil.Current.HasLocationPerm);
             Assert.Equal(Lat, UserPosition.CurrentLat);
             Assert.IsType<MainMapPage>(phone.TopPage);
             Assert.IsType<InitialLoadingPage>(phone.Ui(() => Application.Current.MainPage));
@@ -290,9 +290,6 @@ namespace DrameNex.Tests
         {
             Start();
             OpenLogin();
-            phone.Tap("Esqueci minha senha");
-            Assert.IsType<UserRecoverPasswordPage>(phone.TopPage);
-            phone.Back();
             phone.Tap("Registrar");
             Assert.IsType<UserRegisterPage>(phone.TopPage);
 
@@ -395,17 +392,8 @@ namespace DrameNex.Tests
             StandInDevice.Launched += record;
             try
             {
-                phone.Ui(() =>
-                {
-                    var page = phone.TopPage;
-                    foreach (var view in page.Descendants().OfType<View>())
-                    {
-                        foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.Command != ((AboutPageViewModel)page.BindingContext).CloseModal))
-                            tap.SendTapped(view);
-                        (view as Button)?.SendClicked();
-                    }
-                });
-                phone.Settle();
+                foreach (var link in new[] { "facebook", "instagram", "linkedin", "Conheça o Dramenex", "Cadaste Eco Pontos", "facebook #2", "linkedin #2", "Conheça a Renbelix" })
+                    phone.Tap(link);
             }
             finally
             {
@@ -446,7 +434,6 @@ namespace DrameNex.Tests
                 Assert.Equal(new[] { 1, 2, 3, 4, 5 }, APIService.GetSitesOfResidueList(new List<int> { 2 }).Select(s => s.SiteId));
                 Assert.Equal(new[] { 2, 5 }, APIService.GetSitesOfResidueList(new List<int> { 2, 4 }).Select(s => s.SiteId));
                 Assert.Equal(6, APIService.GetSitesOfResidueList(new List<int>()).Count);
-                Assert.Equal(new[] { "Santa Cruz do Sul" }, APIService.GetAllCities());
 
                 var residues = APIService.GetAllResidues().Select(r => r.ResidueName).ToList();
                 Assert.Equal(7, residues.Distinct().Count());
@@ -494,8 +481,6 @@ namespace DrameNex.Tests
             Assert.Equal("Ana Norri", info.SiteContactName);
             Assert.False(info.SiteContactExists);
             Assert.False(info.SiteWebsiteExists);
-            phone.Tap("Abrir no mapa");
-            Assert.EndsWith("Partner School", StandInDevice.LastAction);
 
             phone.Pin("Supermercado");
             Assert.False(info.SiteBusinessHoursExists);

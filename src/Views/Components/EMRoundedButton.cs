@@ -33,18 +33,11 @@ namespace DrameNex.Views.Components
 
         private void ApplyType(EMRoundedButtonType type)
         {
-            var accent = Resource("color_accent", Color.Orange);
-            var white = Resource("color_text-white", Color.White);
+            var accent = (Color)Application.Current.Resources["color_accent"];
+            var white = (Color)Application.Current.Resources["color_text-white"];
             BorderColor = type == EMRoundedButtonType.Primary ? accent : white;
             BackgroundColor = type == EMRoundedButtonType.Primary ? accent : Color.Transparent;
             TextColor = white;
-        }
-
-        private static Color Resource(string key, Color fallback)
-        {
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var value) && value is Color color)
-                return color;
-            return fallback;
         }
     }
 }
