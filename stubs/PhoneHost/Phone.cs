@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -43,7 +44,6 @@ public sealed partial class Phone
         Device.SetIdiom(TargetIdiom.Phone);
         DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
         DiagnosticListener.AllListeners.Subscribe(new HttpWatch(loop));
-        Ui(() => MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, args) => alerts.Add(args)));
     }
 
     // Sets the platform up (once), resets the device from the options, creates App on the UI thread, settles.
@@ -57,6 +57,10 @@ public sealed partial class Phone
 
     void Launch(PhoneOptions o)
     {
+        // A start on a phone is a new process: the last app's subscribers (and its background work, when it sends
+        // later) no longer hear messages.
+        typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, args) => alerts.Add(args));
         alerts.Clear();
         shown = new List<Page>();
         focused = null;
