@@ -57,8 +57,7 @@ public sealed partial class Phone
 
     void Launch(PhoneOptions o)
     {
-        // A start on a phone is a new process: the last app's subscribers (and its background work, when it sends
-        // later) no longer hear messages.
+        // A start on a phone is a new process: the last app's pages and view models no longer hear messages.
         typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, args) => alerts.Add(args));
         alerts.Clear();

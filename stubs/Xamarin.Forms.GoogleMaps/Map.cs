@@ -139,6 +139,7 @@ namespace Xamarin.Forms.GoogleMaps
         public event EventHandler<MapClickedEventArgs> MapClicked;
         public event EventHandler<CameraIdledEventArgs> CameraIdled;
 
+        // As a phone's map does, the camera moves for a moment (an animation that a later move replaces) and then idles.
         public void MoveToRegion(MapSpan span)
         {
             var c = span.Center;
@@ -146,7 +147,8 @@ namespace Xamarin.Forms.GoogleMaps
             Region = new VisibleRegion(new Position(c.Latitude - lat, c.Longitude - lon), new Position(c.Latitude - lat, c.Longitude + lon),
                 new Position(c.Latitude + lat, c.Longitude - lon), new Position(c.Latitude + lat, c.Longitude + lon));
             var camera = new CameraPosition(c, Math.Log2(360 / span.LongitudeDegrees));
-            Device.BeginInvokeOnMainThread(() => CameraIdled?.Invoke(this, new CameraIdledEventArgs(camera)));
+            this.Animate("camera", _ => { }, length: 300,
+                finished: (_, replaced) => { if (!replaced) CameraIdled?.Invoke(this, new CameraIdledEventArgs(camera)); });
         }
 
         public void SendPinClicked(Pin pin) => PinClicked?.Invoke(this, new PinClickedEventArgs(pin));
