@@ -9,7 +9,6 @@ namespace DrameNex.Service
 {
     static class DistanceMatrixService
     {
-        static HttpClient _client;
         public static DistanceMatrixRoot _postDistanceMatrix;
         /// <summary>
         /// A new HttpClient is created and disposed on each call.
@@ -17,19 +16,19 @@ namespace DrameNex.Service
         public static async Task CheckTravelDurationToPoint(string url)
         {
 
-            _client = new HttpClient();
+            var client = new HttpClient();
             var response = "";
 
             try
             {
-                response = await _client.GetStringAsync(url);
+                response = await client.GetStringAsync(url);
             }
             finally
             {
                 // Runs even when the request fails. Deserializing the empty response yields null,
                 // and the request's exception still propagates afterwards.
                 _postDistanceMatrix = JsonConvert.DeserializeObject<DistanceMatrixRoot>(response);
-                _client.Dispose();
+                client.Dispose();
             }
         }
         /// <summary>

@@ -28,7 +28,7 @@ namespace DrameNex.Service
         {
             if (APIService.IsDataValid())
             {
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
                 // Only spaces are replaced with '+', and the rest of the address is not
                 // URL-encoded.
@@ -39,8 +39,6 @@ namespace DrameNex.Service
                     var result = await client.GetStringAsync(requestUri);
 
                     var googleGeocodingRoot = JsonConvert.DeserializeObject<GeocodingRoot>(result);
-
-                    client.Dispose();
 
                     // Returns null through the catch block when there are no results.
                     var location = googleGeocodingRoot.Results.FirstOrDefault().Geometry.Location;

@@ -26,6 +26,8 @@ namespace DrameNex.Utilities
 
         private bool _hasLoadedInitialData;
 
+        private Task _retryLoad;
+
         public static AppStatusUtil Current
         {
             get
@@ -104,11 +106,11 @@ namespace DrameNex.Utilities
                     IsInternetConnected = true;
                     MessagingCenter.Send(this, "SetLocation", p);
                 }
-                else
+                else if (_retryLoad == null || _retryLoad.IsCompleted)
                 {
                     // Retries every 5 seconds on a pool thread until data is valid; there is no
-                    // limit on attempts.
-                    Task.Run(async () =>
+                    // limit on attempts, and only one such loop runs at a time.
+                    _retryLoad = Task.Run(async () =>
                     {
                         while (!APIService.IsDataValid())
                         {
@@ -126,7 +128,7 @@ namespace DrameNex.Utilities
             }
             else
             {
-                IsInternetConnected = false;
+                IsInternetConnected = access == NetworkAccess.Internet;
             }
         }
     }

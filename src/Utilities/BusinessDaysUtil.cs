@@ -67,7 +67,7 @@ namespace DrameNex.Utilities
                 {
                     string time = nextDay[0].BusinessHoursOpeningTime.ToString().Substring(0, 5);
 
-                    if (nextDay[0].BusinessHoursWeekDay == currentDay + 1)
+                    if (nextDay[0].BusinessHoursWeekDay == (currentDay + 1) % 7)
                     {
                         return "Abre amanhã (" + GetWeekDayName(nextDay[0].BusinessHoursWeekDay) + ") às " + time + ".";
                     }

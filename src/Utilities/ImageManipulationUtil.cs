@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
 using SkiaSharp;
@@ -12,7 +11,7 @@ namespace DrameNex.Utilities
 
         /// <summary>
         /// Crops the photo to its centre square, shrinks it to at most AvatarSize pixels a side and
-        /// writes the JPEG back over the picked file, whose new bytes are returned.
+        /// returns it as JPEG bytes; the picked file is left as it is.
         /// </summary>
         public static Task<byte[]> ResizeAndCropPhoto(MediaFile file)
         {
@@ -31,11 +30,7 @@ namespace DrameNex.Utilities
                         using (var resized = cropped.Resize(new SKImageInfo(size, size), SKFilterQuality.High))
                         using (var image = SKImage.FromBitmap(resized))
                         using (var data = image.Encode(SKEncodedImageFormat.Jpeg, 90))
-                        {
-                            var bytes = data.ToArray();
-                            File.WriteAllBytes(file.Path, bytes);
-                            return bytes;
-                        }
+                            return data.ToArray();
                     }
                 }
             });

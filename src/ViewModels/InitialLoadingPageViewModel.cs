@@ -28,8 +28,9 @@ namespace DrameNex.ViewModels
             {
                 await UserPosition.UpdateCurrentPositionAsync();                
             }
-            // The map opens even when permission is refused or no position is found.
-            await _navigationService.NavigateAsync("MasterDetailView/NavigationPage/MainMapPage");
+            // The map opens even when permission is refused or no position is found, and replaces
+            // this page, so back from the map does not return to it.
+            await _navigationService.NavigateAsync("/MasterDetailView/NavigationPage/MainMapPage");
         }
         public InitialLoadingPageViewModel(INavigationService navigationService)
         {

@@ -70,6 +70,7 @@ namespace DrameNex.ViewModels
         DelegateCommand _openSelectiveCollectionPage;
         public DelegateCommand OpenSelectiveCollectionPageClicked => _openSelectiveCollectionPage ?? (_openSelectiveCollectionPage = new DelegateCommand(OpenSelectiveCollectionPage));
         private GoogleGeocodingService GeocodingAPI;
+        private CancellationTokenSource CameraIdledCancellation;
         private readonly INavigationService _navigationService;
 
         /// <summary>
@@ -130,14 +131,16 @@ namespace DrameNex.ViewModels
             CameraPosition p = e.Position;
             double radiusInKm = HaversineUtil.GetMapVisibleRadius(Map.Region);
             // This retries every 200 ms until the pin update for the visible area succeeds. It has
-            // no attempt limit, so IsBusy stays true while the retries continue.
+            // no attempt limit, so IsBusy stays true while the retries continue; the next camera
+            // move cancels it and retries for its own area instead.
+            CameraIdledCancellation?.Cancel();
+            CancellationTokenSource cancellationTokenSource = CameraIdledCancellation = new CancellationTokenSource();
+            CancellationToken ct = cancellationTokenSource.Token;
             while (!APIService.UpdateMapPins(new Location(p.Target.Latitude, p.Target.Longitude), radiusInKm))
             {
-                CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
-                CancellationToken ct = cancellationTokenSource.Token;
-                await Task.Delay(200).ContinueWith(t =>
-                {
-                }, ct);
+                await Task.Delay(200);
+                if (ct.IsCancellationRequested)
+                    return;
             }
             // While a pin is selected, the pins on the map are left as they are, so the open pin
             // is not replaced under the user.
@@ -195,9 +198,9 @@ namespace DrameNex.ViewModels
                         Address = site.SiteAddress,
                         Position = new Position(site.SitePosition.X, site.SitePosition.Y),
                         Type = PinType.Place,
-                        Icon = site.Company.CompanyName.Equals("Belterel")
+                        Icon = site.Company?.CompanyName == "Belterel"
                                 ? belterelPinIcon
-                                : site.Company.CompanyName.Equals("Welsano") || site.SiteTitle.Equals("Welsano")
+                                : site.Company?.CompanyName == "Welsano" || site.SiteTitle.Equals("Welsano")
                                         ? welsanoPinIcon
                                         : site.SiteTitle.Equals("Partner School")
                                             ? norriTorPinIcon

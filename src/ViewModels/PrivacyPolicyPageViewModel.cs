@@ -32,7 +32,8 @@ namespace DrameNex.ViewModels
             }
             // The embedded file is read as ISO-8859-1. Reading it as UTF-8 would garble accented
             // characters.
-            html = new StreamReader(stream, System.Text.Encoding.GetEncoding("iso-8859-1")).ReadToEnd();
+            using (var reader = new StreamReader(stream, System.Text.Encoding.GetEncoding("iso-8859-1")))
+                html = reader.ReadToEnd();
 
             PrivacyPolicyHTML = new HtmlWebViewSource();
             PrivacyPolicyHTML.Html = html;

@@ -70,7 +70,7 @@ namespace DrameNex.ViewModels
         /// <summary>
         /// Despite returning Task, this runs synchronously. The selected residue is added first and
         /// marked as selected, and it is skipped in the loop so it does not appear twice. The list
-        /// is then sorted by name, which does not guarantee the selected one stays at the top.
+        /// is then sorted by name after the selected one, which stays at the top.
         /// </summary>
         private Task InitializeLists()
         {
@@ -85,7 +85,7 @@ namespace DrameNex.ViewModels
                     if (residue.ResidueId != SelectedResidue?.ResidueId)
                         srList.Add(new SelectableResidue(residue.ResidueId, residue.ResidueName.ToLower()));
                 }
-                srList = srList.OrderBy(sr => sr.ResidueName).ToList();
+                srList = srList.OrderBy(sr => !sr.IsSelected).ThenBy(sr => sr.ResidueName).ToList();
                 ColorUtil.AtributeResidueColors(srList);
                 ResidueList = new ObservableCollection<SelectableResidue>(srList);
             }

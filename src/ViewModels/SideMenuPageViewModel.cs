@@ -9,6 +9,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using System;
 using System.Net;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using DrameNex.Models.DTOs;
 using DrameNex.Service;
@@ -171,59 +172,61 @@ namespace DrameNex.ViewModels
 
             if (e.IsAuthenticated)
             {
-                UserRegistrationDTO newUser = null;
-                byte[] profileImage = null;
-                if (authenticator.AuthorizeUrl.Host == "www.facebook.com")
-                {
-                    var request = new OAuth2Request("GET", new Uri(Constants.FacebookUserInfoUrl), null, e.Account);
-                    var response = await request.GetResponseAsync();
-                    if (response != null)
-                    {
-                        // Facebook nests the avatar URL under Picture.Data.Url, while Google
-                        // returns it as a flat Picture string.
-                        FacebookResponse fbResponse = JsonConvert.DeserializeObject<FacebookResponse>(await response.GetResponseTextAsync());
-                        if (!String.IsNullOrEmpty(fbResponse.Picture.Data.Url)){
-                            // The avatar is downloaded here so its bytes travel inside the
-                            // registration DTO.
-                            profileImage = OAuthUserImage(fbResponse.Picture.Data.Url);
-                        }
- 
-                        // LoginType false marks a Facebook account; the Google branch below sets
-                        // true.
-                        newUser = new UserRegistrationDTO
-                        {
-                            LoginType = false,
-                            AuthId = fbResponse.Id,
-                            UserName = fbResponse.Name,
-                            UserEmail = fbResponse.Email,
-                            UserAvatarImage = profileImage
-                        };
-                    }
-                }
-                else
-                {
-                    var request = new OAuth2Request("GET", new Uri(Constants.GoogleUserInfoUrl), null, e.Account);
-                    var response = await request.GetResponseAsync();
-                    if (response != null)
-                    {
-                        GoogleResponse gResponse = JsonConvert.DeserializeObject<GoogleResponse>(await response.GetResponseTextAsync());
-                        if (!String.IsNullOrEmpty(gResponse.Picture))
-                        {
-                            profileImage = OAuthUserImage(gResponse.Picture);
-                        }
-                        newUser = new UserRegistrationDTO
-                        {
-                            LoginType = true,
-                            AuthId = gResponse.Id,
-                            UserName = gResponse.Name,
-                            UserEmail = gResponse.Email,
-                            UserAvatarImage = profileImage
-                        };
-                    }
-                }
-
+                // The profile request and the avatar download are inside the try as well, so a
+                // network failure there shows the error instead of escaping this handler.
                 try
                 {
+                    UserRegistrationDTO newUser = null;
+                    byte[] profileImage = null;
+                    if (authenticator.AuthorizeUrl.Host == "www.facebook.com")
+                    {
+                        var request = new OAuth2Request("GET", new Uri(Constants.FacebookUserInfoUrl), null, e.Account);
+                        var response = await request.GetResponseAsync();
+                        if (response != null)
+                        {
+                            // Facebook nests the avatar URL under Picture.Data.Url, while Google
+                            // returns it as a flat Picture string.
+                            FacebookResponse fbResponse = JsonConvert.DeserializeObject<FacebookResponse>(await response.GetResponseTextAsync());
+                            if (!String.IsNullOrEmpty(fbResponse.Picture.Data.Url)){
+                                // The avatar is downloaded here so its bytes travel inside the
+                                // registration DTO.
+                                profileImage = await OAuthUserImage(fbResponse.Picture.Data.Url);
+                            }
+ 
+                            // LoginType false marks a Facebook account; the Google branch below sets
+                            // true.
+                            newUser = new UserRegistrationDTO
+                            {
+                                LoginType = false,
+                                AuthId = fbResponse.Id,
+                                UserName = fbResponse.Name,
+                                UserEmail = fbResponse.Email,
+                                UserAvatarImage = profileImage
+                            };
+                        }
+                    }
+                    else
+                    {
+                        var request = new OAuth2Request("GET", new Uri(Constants.GoogleUserInfoUrl), null, e.Account);
+                        var response = await request.GetResponseAsync();
+                        if (response != null)
+                        {
+                            GoogleResponse gResponse = JsonConvert.DeserializeObject<GoogleResponse>(await response.GetResponseTextAsync());
+                            if (!String.IsNullOrEmpty(gResponse.Picture))
+                            {
+                                profileImage = await OAuthUserImage(gResponse.Picture);
+                            }
+                            newUser = new UserRegistrationDTO
+                            {
+                                LoginType = true,
+                                AuthId = gResponse.Id,
+                                UserName = gResponse.Name,
+                                UserEmail = gResponse.Email,
+                                UserAvatarImage = profileImage
+                            };
+                        }
+                    }
+
                     // The token is stored first, then user and login flag. RefreshUserStatus then
                     // notifies the bindings that read these from Settings.
                     var oauthRes = await APIService._connection.CreateOAuthUser(newUser);
@@ -258,13 +261,14 @@ namespace DrameNex.ViewModels
         }
 
         /// <summary>
-        /// Returns the raw downloaded bytes with no format or size check.
+        /// Returns the raw downloaded bytes with no format or size check; the download does not
+        /// hold up the UI thread.
         /// </summary>
-        private byte[] OAuthUserImage(string url)
+        private async Task<byte[]> OAuthUserImage(string url)
         {
             using (var webClient = new System.Net.WebClient())
             {
-                return webClient.DownloadData(url);
+                return await webClient.DownloadDataTaskAsync(url);
             }
         }
 

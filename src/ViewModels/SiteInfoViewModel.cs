@@ -251,10 +251,11 @@ namespace DrameNex.ViewModels
                 SiteAddress = SelectedSite.SiteAddress.Trim();
             }
 
-            // The site's own contact name wins, and the company contact name is the fallback.
+            // The site's own contact name wins, and the company contact name, where the site has a
+            // company, is the fallback.
             if (SelectedSite.SiteContactName == null || SelectedSite.SiteContactName.Trim().Equals("") || SelectedSite.SiteContactName.Equals("-"))
             {
-                if (SelectedSite.Company.CompanyContactName == null || SelectedSite.Company.CompanyContactName.Trim().Equals("") || SelectedSite.Company.CompanyContactName.Equals("-"))
+                if (SelectedSite.Company?.CompanyContactName == null || SelectedSite.Company.CompanyContactName.Trim().Equals("") || SelectedSite.Company.CompanyContactName.Equals("-"))
                 {
                     SiteContactNameExists = false;
                 }
@@ -312,10 +313,11 @@ namespace DrameNex.ViewModels
                 SiteWebsite = SelectedSite.SiteWebsite.Trim();
             }
 
-            // The site e-mail wins, and the company e-mail is the fallback.
+            // The site e-mail wins, and the company e-mail, where the site has a company, is the
+            // fallback.
             if (SelectedSite.SiteEmail == null || SelectedSite.SiteEmail.Trim().Equals("") || SelectedSite.SiteEmail.Equals("-"))
             {
-                if (SelectedSite.Company.CompanyEmail == null || SelectedSite.Company.CompanyEmail.Trim().Equals("") || SelectedSite.Company.CompanyEmail.Equals("-"))
+                if (SelectedSite.Company?.CompanyEmail == null || SelectedSite.Company.CompanyEmail.Trim().Equals("") || SelectedSite.Company.CompanyEmail.Equals("-"))
                 {
                     SiteEmailExists = false;
                 }
@@ -331,9 +333,9 @@ namespace DrameNex.ViewModels
                 SiteEmail = SelectedSite.SiteEmail.Trim();
             }
 
-            // Only null and blank company names hide this line; "-" is not treated as missing
-            // here.
-            if (SelectedSite.Company == null || SelectedSite.Company.CompanyName.Trim().Equals(""))
+            // Only a missing company and null or blank company names hide this line; "-" is not
+            // treated as missing here.
+            if (SelectedSite.Company?.CompanyName == null || SelectedSite.Company.CompanyName.Trim().Equals(""))
             {
                 SiteCompanyExists = false;
             }

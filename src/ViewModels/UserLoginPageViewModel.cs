@@ -156,6 +156,11 @@ namespace DrameNex.ViewModels
 					await _dialogService.DisplayAlertAsync("Erro", "Usuário não encontrado.", "Ok");
                 }
             }
+			catch (Exception)
+			{
+				// A failure outside the API answer, such as no connection, is shown too.
+				await _dialogService.DisplayAlertAsync("Erro", "Erro interno. Favor contatar suporte.", "Ok");
+			}
 		}
 
 		private void OpenRecoverPasswordPageExecute()

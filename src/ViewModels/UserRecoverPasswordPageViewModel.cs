@@ -64,6 +64,10 @@ namespace DrameNex.ViewModels
                     await _dialogService.DisplayAlertAsync("Erro", "Usuário não encontrado.", "Ok");
                 }
             }
+            catch (System.Exception)
+            {
+                await _dialogService.DisplayAlertAsync("Erro", "Erro interno. Favor contatar suporte.", "Ok");
+            }
         }
     }
 }

@@ -138,19 +138,14 @@ namespace DrameNex.ViewModels
                 MediaFile avatar = await CrossMedia.Current.PickPhotoAsync();
                 if (avatar != null)
                 {
-					// Awaited before the stream is read, so the stored bytes are the file as left
-					// by this call.
-					await ImageManipulationUtil.ResizeAndCropPhoto(avatar);
+					// The stored bytes are the resized and cropped photo that this call returns.
+					byte[] croppedImage = await ImageManipulationUtil.ResizeAndCropPhoto(avatar);
 					
-					using (MemoryStream ms = new MemoryStream())
-					{
-						avatar.GetStream().CopyTo(ms);
-						avatar.Dispose();
-						UserRegistration.UserAvatarImage = ms.ToArray();
-						// Changing a member of the same DTO does not go through SetProperty, so
-						// the change is raised by hand.
-						RaisePropertyChanged(nameof(UserRegistration));
-					}
+					avatar.Dispose();
+					UserRegistration.UserAvatarImage = croppedImage;
+					// Changing a member of the same DTO does not go through SetProperty, so
+					// the change is raised by hand.
+					RaisePropertyChanged(nameof(UserRegistration));
 
 				}
 				else

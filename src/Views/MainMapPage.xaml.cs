@@ -21,7 +21,7 @@ namespace DrameNex.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainMapPage : ContentPage
     {
-        private static readonly CompositeDisposable _eventSubscriptions = new CompositeDisposable();
+        private readonly CompositeDisposable _eventSubscriptions = new CompositeDisposable();
         private readonly PanGestureRecognizer PanRecognizer = new PanGestureRecognizer();
         private readonly TapGestureRecognizer TapRecognizerResiduePanel = new TapGestureRecognizer();
         private readonly TapGestureRecognizer TapRecognizerSiteInfo = new TapGestureRecognizer();
@@ -37,13 +37,7 @@ namespace DrameNex.Views
 
         public MainMapPage()
         {
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception)
-            {
-            }
+            InitializeComponent();
 
             InitializeMap();
 
@@ -122,8 +116,8 @@ namespace DrameNex.Views
             var siteCompany = APIService.GetCompanyFromSite((int) e.Pin.Tag);
             var siteTitle = APIService.GetSiteById((int) e.Pin.Tag).SiteTitle;
 
-            if (siteCompany.Equals("Belterel")) e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_belterel_accent.png");
-            else if (siteCompany.Equals("Welsano") || siteTitle.Equals("Welsano")) e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_welsano_accent.png");
+            if (siteCompany == "Belterel") e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_belterel_accent.png");
+            else if (siteCompany == "Welsano" || siteTitle.Equals("Welsano")) e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_welsano_accent.png");
             else if (siteTitle.Equals("Partner School")) e.Pin.Icon = BitmapDescriptorFactory.FromBundle("pin_norritor_accent.png");
             else e.Pin.Icon = BitmapDescriptorFactory.DefaultMarker((Color)Application.Current.Resources["color_accent"]);
 
@@ -148,8 +142,8 @@ namespace DrameNex.Views
                 {
                     var siteCompany = APIService.GetCompanyFromSite((int)SelectedPin.Tag);
                     var siteTitle = APIService.GetSiteById((int)SelectedPin.Tag).SiteTitle;
-                    if (siteCompany.Equals("Belterel")) SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_belterel_primary.png");
-                    else if (siteCompany.Equals("Welsano") || siteTitle.Equals("Welsano")) SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_welsano_primary.png");
+                    if (siteCompany == "Belterel") SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_belterel_primary.png");
+                    else if (siteCompany == "Welsano" || siteTitle.Equals("Welsano")) SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_welsano_primary.png");
                     else if (siteTitle.Equals("Partner School")) SelectedPin.Icon = BitmapDescriptorFactory.FromBundle("pin_norritor_primary.png");
                     else SelectedPin.Icon = BitmapDescriptorFactory.DefaultMarker((Color)Application.Current.Resources["color_primary"]);
                 }
@@ -233,7 +227,7 @@ namespace DrameNex.Views
             Interlocked.Exchange(ref _throttleCts, new CancellationTokenSource()).Cancel();
 
             Task.Delay(TimeSpan.FromMilliseconds(timeDelay), _throttleCts.Token)
-                .ContinueWith(b => method.Invoke(), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously,
+                .ContinueWith(b => method.Invoke(), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.OnlyOnRanToCompletion,
                     TaskScheduler.FromCurrentSynchronizationContext());
         }
 

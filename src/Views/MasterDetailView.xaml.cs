@@ -9,15 +9,7 @@ namespace DrameNex.Views
     {
         public MasterDetailView()
         {
-            // Any load failure is swallowed; the page may then lack content.
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception)
-            {
-            }
-            
+            InitializeComponent();
         }
     }
 }

@@ -9,14 +9,7 @@ namespace DrameNex.Views
     {
         public PrivacyPolicyPage()
         {
-            // Load failures are swallowed, possibly leaving no web view for the HTML.
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception)
-            {
-            }
+            InitializeComponent();
         }
     }
 }

@@ -13,14 +13,7 @@ namespace DrameNex.Views
         /// </summary>
         public ResidueSelectionView()
         {
-            // Load failures are swallowed, so the view is still created, possibly without content.
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception)
-            {
-            }
+            InitializeComponent();
         }
 
         #endregion

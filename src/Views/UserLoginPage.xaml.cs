@@ -11,12 +11,8 @@ namespace DrameNex.Views
     {
         public UserLoginPage()
         {
-            try{
-                // Builds the title view, fields and buttons declared in UserLoginPage.xaml.
-                InitializeComponent();
-            }catch(Exception e){
-                return;
-            }
+            // Builds the title view, fields and buttons declared in UserLoginPage.xaml.
+            InitializeComponent();
         }
     }
 }

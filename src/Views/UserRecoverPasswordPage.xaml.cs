@@ -8,11 +8,9 @@ namespace DrameNex.Views {
 	public partial class UserRecoverPasswordPage : ContentPage {
 
 		public UserRecoverPasswordPage() {
-			try {
-				// Builds the layout declared in UserRecoverPasswordPage.xaml, compiled at build
-				// time.
-				InitializeComponent();
-			} catch (Exception) { }
+			// Builds the layout declared in UserRecoverPasswordPage.xaml, compiled at build
+			// time.
+			InitializeComponent();
 		}
 	}
 }

@@ -13,15 +13,7 @@ namespace DrameNex.Views
         /// </summary>
         public UserRegisterPage()
         {
-            // Any failure in InitializeComponent is swallowed, so the page can open partly built.
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception ex)
-            {
-
-            }
+            InitializeComponent();
         }
     }
 }

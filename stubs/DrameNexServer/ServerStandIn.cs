@@ -109,7 +109,7 @@ namespace DrameNexServer
         {
             var city = data.Cities.FirstOrDefault(c => c.Name == s.City);
             var coords = CityCoords(data, s.City);
-            var company = data.Companies.First(c => c.Name == s.Company);
+            var company = data.Companies.FirstOrDefault(c => c.Name == s.Company);
             // One entry per day and span, in week and time order; ids follow the site id (site 7: 701, 702, ...).
             var hours = (s.Hours ?? new List<string>()).SelectMany(h =>
             {
@@ -127,7 +127,7 @@ namespace DrameNexServer
                 siteResidues = s.Residues.Select(id => ResidueOut(data, id)).ToList(),
                 cityName = s.City, stateName = city?.State, countryName = city?.Country,
                 cityLatitude = coords?.Lat, cityLongitude = coords?.Lng,
-                company = new { companyName = company.Name, companyContactName = company.ContactName, companyEmail = company.Email },
+                company = company == null ? null : new { companyName = company.Name, companyContactName = company.ContactName, companyEmail = company.Email },
                 siteContactName = s.ContactName, siteBusinessHours = hours, sitePhone = s.Phone,
                 siteObservations = s.Observations, siteWebsite = s.Website, siteEmail = s.Email
             };

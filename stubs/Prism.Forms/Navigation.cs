@@ -116,6 +116,12 @@ namespace Prism.Navigation
                 Page left = null;
                 if (app.MainPage == null)
                     app.MainPage = page;
+                else if (name.StartsWith("/"))
+                {
+                    // An absolute name starts a new stack: the page replaces the main page and its modals.
+                    left = TopPage();
+                    app.MainPage = page;
+                }
                 else
                 {
                     var bound = BoundPage();

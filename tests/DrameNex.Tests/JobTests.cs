@@ -34,7 +34,7 @@ namespace DrameNex.Tests
 
         Phone Start(PhoneOptions options = null) => phone = Phone.Start(options);
 
-        MainMapPage MapPage => phone.Ui(() => (MainMapPage)((NavigationPage)((MasterDetailPage)Application.Current.MainPage.Navigation.ModalStack[0]).Detail).RootPage);
+        MainMapPage MapPage => phone.Ui(() => (MainMapPage)((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).RootPage);
         ClusteredMap Map => phone.Ui(() => MapPage.FindByName<ClusteredMap>("mapView"));
         MainMapPageViewModel MapViewModel => phone.Ui(() => (MainMapPageViewModel)MapPage.BindingContext);
         SiteInfoViewModel SiteInfo => phone.Ui(() => (SiteInfoViewModel)MapPage.FindByName<View>("siteInfoPanel").BindingContext);
@@ -68,6 +68,19 @@ namespace DrameNex.Tests
             return path;
         }
 
+        // The app's API on a port where nothing listens, as when the server can't be reached.
+        void WithoutServer(Action action)
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var connection = APIService._connection;
+            APIService._connection = Refit.RestService.For<IDrameNexApi>($"http://127.0.0.1:{port}/api/v1.0");
+            try { action(); }
+            finally { APIService._connection = connection; }
+        }
+
         void OpenLogin()
         {
             phone.Menu();
@@ -89,12 +102,23 @@ namespace DrameNex.Tests
             Start(new PhoneOptions { Offline = true });
             Assert.IsType<MainMapPage>(phone.TopPage);
             Assert.Empty(PinSites);
+            // Each camera move while there is no data replaces the last one's wait for it.
+            phone.Move(Lat, Lon, 7);
+            phone.Move(Lat, Lon, 8);
+            var pinLoads = 0;
+            phone.Ui(() => MessagingCenter.Subscribe<MainMapPageViewModel>(this, "reloadResidues", sender => pinLoads++));
 
             phone.Online();
 
             Assert.True(phone.WaitUntil(() => Map.Pins.Count == 6 && Math.Abs(HaversineUtil.GetMapVisibleRadius(Map.Region) - 5) < 0.1, 20000), phone.Screen());
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, PinSites);
             AssertCamera(Lat, Lon, 5);
+            phone.Settle();
+            Assert.InRange(phone.Ui(() => pinLoads), 1, 2);
+
+            phone.Offline();
+            phone.Online();
+            Assert.True(AppStatusUtil.Current.IsInternetConnected);
         }
 
         [Fact]
@@ -105,9 +129,11 @@ namespace DrameNex.Tests
             Assert.True(AppStatusUtil.Current.HasLocationPerm);
             Assert.Equal(Lat, UserPosition.CurrentLat);
             Assert.IsType<MainMapPage>(phone.TopPage);
-            Assert.IsType<InitialLoadingPage>(phone.Ui(() => Application.Current.MainPage));
+            Assert.IsType<MasterDetailView>(phone.Ui(() => Application.Current.MainPage));
+            Assert.Empty(phone.Ui(() => Application.Current.MainPage.Navigation.ModalStack));
             AssertCamera(Lat, Lon, 6);
-            var arrow = phone.Ui(() => Application.Current.MainPage.FindByName<VisualElement>("arrowCircle1"));
+            Assert.Contains("would close", Assert.Throws<PhoneException>(() => phone.Back()).Message);
+            var arrow = phone.Ui(() => new InitialLoadingPage().FindByName<VisualElement>("arrowCircle1"));
             var before = phone.Ui(() => arrow.Rotation);
             System.Threading.Thread.Sleep(200);
             Assert.NotEqual(before, phone.Ui(() => arrow.Rotation));
@@ -275,6 +301,10 @@ namespace DrameNex.Tests
             phone.Tap("Ok");
             Assert.False(Settings.IsUserLoggedIn);
 
+            WithoutServer(() => phone.Tap("Entrar"));
+            Assert.Equal("Erro interno. Favor contatar suporte.", Alert);
+            phone.Tap("Ok");
+
             phone.Type("Senha", "senha1");
             phone.Tap("Entrar");
             Assert.True(Settings.IsUserLoggedIn);
@@ -314,7 +344,7 @@ namespace DrameNex.Tests
             Assert.True(Settings.IsUserLoggedIn);
             Assert.Equal("Carla Nova", Settings.LoggedInUser.UserName);
             Assert.Equal(avatar, Settings.LoggedInUser.UserAvatarImage);
-            Assert.Single(phone.Ui(() => Application.Current.MainPage.Navigation.ModalStack));
+            Assert.Empty(phone.Ui(() => Application.Current.MainPage.Navigation.ModalStack));
         }
 
         [Fact]
@@ -341,6 +371,10 @@ namespace DrameNex.Tests
             phone.Tap("Ok");
 
             phone.Type("E-mail", "rita.recupera@teste.example");
+            WithoutServer(() => phone.Tap("Enviar"));
+            Assert.Equal("Erro interno. Favor contatar suporte.", Alert);
+            phone.Tap("Ok");
+
             phone.Tap("Enviar");
             Assert.Equal("E-mail enviado", phone.Alerts.Last().Title);
             phone.Tap("Ok");
@@ -483,9 +517,19 @@ namespace DrameNex.Tests
             Assert.False(info.SiteWebsiteExists);
 
             phone.Pin("Supermercado");
+            Assert.Equal("Supermercado Bom Preço", info.SiteName);
             Assert.False(info.SiteBusinessHoursExists);
             Assert.False(info.SiteEmailExists);
             Assert.True(info.SiteContactExists);
+            Assert.False(info.SiteContactNameExists);
+            Assert.False(info.SiteCompanyExists);
+
+            phone.Ui(() => APIService.GetSiteById(4).Company = new DrameNex.Models.Company { CompanyEmail = "loja@bompreco.example" });
+            phone.Pin("Ecoponto Centro");
+            phone.Pin("Supermercado");
+            Assert.False(info.SiteCompanyExists);
+            Assert.Equal("loja@bompreco.example", info.SiteEmail);
+            phone.Ui(() => APIService.GetSiteById(4).Company = null);
         }
 
         [Fact]

@@ -50,10 +50,8 @@ namespace DrameNex.Tests
         {
             var closedNow = Span(Today, -6, -3);
             var tomorrow = Today + 1;
-            var expectedTomorrow = tomorrow == 7
-                ? "Fechado por hoje. Abre às 08:00 de domingo."
-                : $"Fechado por hoje. Abre amanhã ({BusinessDaysUtil.GetWeekDayName(tomorrow)}) às 08:00.";
-            Assert.Equal(expectedTomorrow, BusinessDaysUtil.FormatBusinessHoursToString(new List<BusinessHours> { closedNow, Morning(tomorrow) }));
+            Assert.Equal($"Fechado por hoje. Abre amanhã ({BusinessDaysUtil.GetWeekDayName(tomorrow % 7)}) às 08:00.",
+                BusinessDaysUtil.FormatBusinessHoursToString(new List<BusinessHours> { closedNow, Morning(tomorrow) }));
 
             var inThreeDays = (Today + 3) % 7;
             Assert.Equal($"Fechado por hoje. Abre às 08:00 de {BusinessDaysUtil.GetWeekDayName(inThreeDays)}.",
