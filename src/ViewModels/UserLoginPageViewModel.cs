@@ -111,9 +111,9 @@ namespace DrameNex.ViewModels
 		{
 			// UserRegisterPage sends "fecharTudo" after a successful sign-up, so this modal closes
 			// as well and both pages leave together.
-			var fingOn = (parameters)["local"];
+			var local = parameters["local"];
 
-			if (fingOn != null && fingOn.Equals("fecharTudo"))
+			if (local != null && local.Equals("fecharTudo"))
 				_navigationService.GoBackAsync(useModalNavigation: true);
 		}
 
