@@ -64,8 +64,7 @@ namespace DrameNex.Utilities
 
         private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
-            var access = e.NetworkAccess;
-            UpdateProperties(access);
+            UpdateProperties(e.NetworkAccess);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -283,14 +283,14 @@ namespace DrameNex.ViewModels
             }
 
             // The phone uses the same missing rule and has no company fallback.
-            if (SelectedSite.SitePhone == null || SelectedSite.SitePhone.Trim().Equals("") || SelectedSite.SitePhone.ToString().Equals("-"))
+            if (SelectedSite.SitePhone == null || SelectedSite.SitePhone.Trim().Equals("") || SelectedSite.SitePhone.Equals("-"))
             {
                 SiteContactExists = false;
             }
             else
             {
                 SiteContactExists = true;
-                SiteContact = SelectedSite.SitePhone.ToString().Trim();
+                SiteContact = SelectedSite.SitePhone.Trim();
             }
 
             if (SelectedSite.SiteObservations == null || SelectedSite.SiteObservations.Trim().Equals("") || SelectedSite.SiteObservations.Equals("-"))

@@ -100,8 +100,6 @@ namespace DrameNex.Views
 
         private async void OnPinClick(object sender, PinClickedEventArgs e)
         {
-            VisibleRegion MapVisibleRegion = mapView.Region;
-
             if (SelectedPin == e.Pin)
             {
                 DeselectedPin(true);
@@ -204,7 +202,6 @@ namespace DrameNex.Views
         private void CheckMenuPullGesture(EventPattern<PanUpdatedEventArgs> x)
         {
             PanUpdatedEventArgs e = x.EventArgs;
-            object sender = x.Sender;
 
             switch (e.StatusType)
             {
