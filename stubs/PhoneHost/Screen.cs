@@ -71,7 +71,7 @@ public sealed partial class Phone
         {
             if (!ve.IsVisible || ve.Opacity <= 0) return;
             if (!(e is Page)) { x += ve.X + ve.TranslationX; y += ve.Y + ve.TranslationY; }
-            if (ve.Width > 0 && ve.Height > 0 && (x >= 360 || x + ve.Width <= 0 || !scrolled && (y >= 640 || y + ve.Height <= 0))) return;
+            if (ve.Width > 0 && ve.Height > 0 && (x >= Screen360.Width || x + ve.Width <= 0 || !scrolled && (y >= Screen360.Height || y + ve.Height <= 0))) return;
             if (ve is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) tap = TapAction(v);
         }
         switch (e)
