@@ -20,7 +20,7 @@ using Location = Xamarin.Essentials.Location;
 namespace DrameNex.Tests
 {
     /// <summary>
-    /// One test a job of the plan, run as a user of the phone host runs it, then the rules the jobs rest on.
+    /// One test for each thing the app does, run as a user of the phone host runs it, then the rules those rest on.
     /// </summary>
     [Collection("App")]
     [TestCaseOrderer("DrameNex.Tests.ByNameOrderer", "DrameNex.Tests")]
